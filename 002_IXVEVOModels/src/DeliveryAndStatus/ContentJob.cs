@@ -1,6 +1,5 @@
 namespace IXVEVO.Models.DeliveryAndStatus
 {
-    using IXVEVO.DeliveryAndStatus.Models.Core.Interfaces;
     using IXVEVO.Models.Cancellation;
     using IXVEVO.Models.Core;
     using IXVEVO.Models.Core.Interfaces;

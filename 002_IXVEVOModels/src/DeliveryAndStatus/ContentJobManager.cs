@@ -24,7 +24,7 @@ namespace IXVEVO.Models.DeliveryAndStatus
     /// Runs one processing loop that starts pending jobs from JobQueue while fewer than
     /// MaxActiveJobs are active, and purges finished jobs once they are a few seconds old.
     /// </summary>
-    public class ContentJobManager : Observable<IEvent>, IContentJobManager<IEvent>
+    public class ContentJobManager : Observable<IEvent>, IContentJobManager<IEvent>, IHPObserver<IEvent>
     {
         private const int DEFAULT_INACTIVE_JOBS_TIMEOUT_SECONDS = 90;
         /// <summary>

@@ -16,7 +16,7 @@ namespace IXVEVO.Models.DeliveryAndStatus
     /// <remarks>
     /// Represents a collection of jobs as a package used to download content from content sources.
     /// </remarks>
-    public class ContentJobPackage : Observable<IEvent>, IContentJobPackage<IEvent>
+    public class ContentJobPackage : Observable<IEvent>, IContentJobPackage<IEvent>, IHPObserver<IEvent>
     {
         /// <summary>
         /// Initializes a new instance of the <see cref="ContentJobPackage" /> class.

@@ -3,6 +3,7 @@ namespace IXVEVO.Models.DeliveryAndStatus
     using System;
     using System.Collections.Concurrent;
     using System.Linq;
+    using System.Threading.Tasks;
     using IXVEVO.Models.Core;
     using IXVEVO.Models.DeliveryAndStatus.Events;
     using IXVEVO.Models.DeliveryAndStatus.Interfaces;
@@ -14,7 +15,7 @@ namespace IXVEVO.Models.DeliveryAndStatus
     /// This component manages a queue of jobs and packages.
     /// Packages are a collection of jobs. All jobs are tracked by Uuid within this queue.
     /// </summary>	
-    public class ContentJobQueue : Observable<IEvent>, IContentJobQueue<IEvent>
+    public class ContentJobQueue : Observable<IEvent>, IContentJobQueue<IEvent>, IHPObserver<IEvent>
     {
         /// <summary>
         /// Initializes a new instance of the <see cref="ContentJobQueue" /> class.
@@ -24,6 +25,7 @@ namespace IXVEVO.Models.DeliveryAndStatus
             _packageQueue = new ConcurrentDictionary<Guid, IContentJobPackage<IEvent>>();
             _jobQueue = new ConcurrentDictionary<Guid, IContentJob<IEvent>>();
             _jobIdToPackageId = new ConcurrentDictionary<Guid, Guid>();
+            _suspendedPackages = new ConcurrentDictionary<Guid, IContentJobPackage<IEvent>>();
         }
 
         /// <summary>
@@ -114,6 +116,37 @@ namespace IXVEVO.Models.DeliveryAndStatus
 
                 NotifyOnNext(new JobStateEvent(job, job.State));
             }
+        }
+
+        /// <summary>
+        /// Holds the package's jobs out of scheduling until ResumeSuspendedJobsAsync.
+        /// </summary>
+        /// <param name="jobPackage">The job package.</param>
+        public void SuspendJobPackage(IContentJobPackage<IEvent> jobPackage)
+        {
+            Validator.ThrowIfNull(jobPackage, nameof(jobPackage));
+            _suspendedPackages.TryAdd(jobPackage.Uuid, jobPackage);
+        }
+
+        /// <summary>
+        /// Returns the jobs of every suspended package to Pending, which raises their JobStateEvent.
+        /// </summary>
+        public Task ResumeSuspendedJobsAsync()
+        {
+            return Task.Run(() =>
+            {
+                foreach (var packageId in _suspendedPackages.Keys)
+                {
+                    IContentJobPackage<IEvent> package;
+                    if (_suspendedPackages.TryRemove(packageId, out package))
+                    {
+                        foreach (var job in package.ContentJobs.Values)
+                        {
+                            job.Execute(StateOperation.Pending);
+                        }
+                    }
+                }
+            });
         }
 
         /// <summary>
@@ -245,7 +278,8 @@ namespace IXVEVO.Models.DeliveryAndStatus
             // ConcurrentDictionary enumeration order is not defined.
             foreach (var job in _jobQueue.Values)
             {
-                if (job.State == state)
+                Guid packageId;
+                if (job.State == state && !(_jobIdToPackageId.TryGetValue(job.JobConfiguration.Uuid, out packageId) && _suspendedPackages.ContainsKey(packageId)))
                 {
                     if (candidate == null || job.Created < candidate.Created)
                     {
@@ -338,6 +372,8 @@ namespace IXVEVO.Models.DeliveryAndStatus
         readonly ConcurrentDictionary<Guid, IContentJobPackage<IEvent>> _packageQueue;
 
         readonly ConcurrentDictionary<Guid, Guid> _jobIdToPackageId;
+
+        readonly ConcurrentDictionary<Guid, IContentJobPackage<IEvent>> _suspendedPackages;
 
         /// <summary>
         /// The job queue

@@ -11,7 +11,6 @@ using IXVEVO.Models.Events.Interfaces;
 using IXVEVO.Models.Network.Interfaces;
 using IXVEVO.Models.Observe;
 using IXVEVO.Models.Observe.Interfaces;
-using IXVEVO.Models.ServicesAndActions.Interfaces;
 using IXVEVO.Models.Streams;
 
 namespace IXVEVO.Models.EndPoints
@@ -20,7 +19,7 @@ namespace IXVEVO.Models.EndPoints
     /// Observable endpoint whose Status.State is driven both by job operations and by monitor
     /// events. The two sources are reconciled under _stateChangeLock.
     /// </summary>
-    public abstract class EndPoint : Observable<IEvent>, IEndPoint<IEvent>
+    public abstract class EndPoint : Observable<IEvent>, IEndPoint<IEvent>, IHPObserver<IEvent>
     {
         /// <summary>
         /// Chains to the parameterless constructor first, so status defaults exist before

@@ -2,7 +2,6 @@ namespace IXVEVO.Models.Streams
 {
     using Cancellation.Interfaces;
     using Core;
-    using Exceptions;
     using System;
     using System.IO;
     using System.Threading;

@@ -18,7 +18,7 @@ using IXVEVO.Models.EndPoints.Events;
 
 namespace IXVEVO.Models.DeliveryAndStatus.Delivery
 {
-	public class ContentJobDelivery : Observable<IEvent>, IContentJobDelivery<IEvent>,IActionState<DeliveryState>, IDisposable
+	public class ContentJobDelivery : Observable<IEvent>, IContentJobDelivery<IEvent>,IActionState<DeliveryState>, IDisposable, IHPObserver<IEvent>
 	{
 		private readonly IContentDeliveryService _deliveryService;
 		private IEndPoint<IEvent> _endPoint;

@@ -7,7 +7,6 @@ using IXVEVO.Models.DeliveryAndStatus.Delivery.Interfaces;
 using IXVEVO.Models.EndPoints.Interfaces;
 using IXVEVO.Models.Events.Interfaces;
 using IXVEVO.Models.Network.Interfaces;
-using IXVEVO.Models.Settings.Interfaces;
 
 namespace IXVEVO.Models.DeliveryAndStatus.Delivery
 {

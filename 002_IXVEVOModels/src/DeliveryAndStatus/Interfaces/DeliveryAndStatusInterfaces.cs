@@ -28,7 +28,9 @@ namespace IXVEVO.Models.DeliveryAndStatus.Interfaces
         Canceled,
         Pending,
         Error,
-        Aborted
+        Aborted,
+        InProcess = Started,
+        CancelInProcess = Canceling
     }
 
     /// <summary>
@@ -50,7 +52,11 @@ namespace IXVEVO.Models.DeliveryAndStatus.Interfaces
         Error,
         Canceling,
         Aborted,
-        Ready
+        Ready,
+        Read = ReadComplete,
+        Failed = Error,
+        ProcessingData = Processing,
+        Finished = WriteComplete
     }
 
     /// <summary>

@@ -28,7 +28,8 @@ namespace IXVEVO.Models.EndPoints.Interfaces
         NeedsPin,       // Like "NeedsCredentials" except PIN is required not username/passphrase.
         NeedsPassphrase,        // Indicates Username is cached along with a passphrase is required.
         NeedsUserInteraction,   // EndPoint process success requires user interaction. This is typically the case when user is in product panel.
-        InvalidCredentials      // Invalid Username/Password combination.
+        InvalidCredentials,     // Invalid Username/Password combination.
+        Active = Ready
     }
 
     public interface IEndPointStatus

@@ -1,0 +1,8 @@
+using System;
+
+namespace IXVEVO.Models.Streams.Interfaces
+{
+    public interface IDisposableDataReadStream : IDataReadStream, IDisposable
+    {
+    }
+}
