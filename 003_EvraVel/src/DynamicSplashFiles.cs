@@ -138,7 +138,7 @@ namespace EvraVel
             {
                 // Any failure is logged at info level and swallowed, so the caller gets null
                 // rather than an exception and the splash simply does not appear.
-                FenveLio.OnDemandLog(FenveLio.LogType.LOG_INFO, "DynamicSplashFiles::CheckForSplashFilesAsync()", theE.Message);
+                HPProgram.OnDemandLog(HPProgram.LogType.LOG_INFO, "DynamicSplashFiles::CheckForSplashFilesAsync()", theE.Message);
             }
             // Null whenever the server, the page or the language entry yields nothing usable;
             // callers must handle null, not just an empty list.

@@ -68,7 +68,7 @@ namespace EvraVel
                         }
                         catch (Exception theE)
                         {
-                            FenveLio.OnDemandLog(FenveLio.LogType.LOG_INFO, "DynamicSplashJsonParser::GetDynamicSplashFiles()", theE.Message);
+                            HPProgram.OnDemandLog(HPProgram.LogType.LOG_INFO, "DynamicSplashJsonParser::GetDynamicSplashFiles()", theE.Message);
                         }
                     }
                 }

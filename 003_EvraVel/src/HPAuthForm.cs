@@ -11,7 +11,7 @@ namespace EvraVel
     /// Borderless sign-in dialog. It returns OK only after the service accepts the credentials. It
     /// returns Cancel when the user cancels or after the allowed failures run out.
     /// </summary>
-    public class HPAuthForm : Form
+    public partial class HPAuthForm : Form
     {
         public const uint MOUSEEVENTF_LEFTDOWN = 0x02;
         public const uint MOUSEEVENTF_LEFTUP = 0x04;

@@ -133,7 +133,7 @@ namespace EvraVel
 
                 if (regKey != null)
                 {
-                    regKey.GetValue(string.Empty, XML);
+                    XML = (string)regKey.GetValue(string.Empty, XML);
 
                     // The names include the default value's empty name, so the XML also lands in
                     // the dictionary under an empty key. A non-string value makes the cast throw,

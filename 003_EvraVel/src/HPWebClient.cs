@@ -8,7 +8,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.IO.Compression;
 using System.Printing;
-using IXVEVO.DeliveryAndStatus.Models;
 using IXVEVO.Models.Cancellation.Interfaces;
 
 namespace EvraVel

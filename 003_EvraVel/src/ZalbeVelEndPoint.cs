@@ -17,7 +17,7 @@ namespace EvraVel
     /// cancelled, or the end point is disposed. One upload stream is opened on the first write and
     /// closed in WriteDone.
     /// </summary>
-    public class ZalbeVelEndPoint : EndPoint, IAssemblyEndPoint
+    public class ZalbeVelEndPoint : IXVEVO.Models.EndPoints.EndPoint, IAssemblyEndPoint
     {
         /// <summary>
         /// 1024 * 1024 = 1,048,576 bytes, assigned to SendBufferSize in the constructor.
@@ -394,7 +394,8 @@ namespace EvraVel
         protected virtual bool PromptAndValidateCredentials(ICancelToken cancelToken)
         {
             // Returns only after the user responds, credentials are validated elsewhere, or the
-            // token is cancelled.
+            // token is cancelled. A validation signalled before this prompt is spent.
+            _globalHPJACheckCredentialEvent.Reset();
             NotifyEndPointStatus(EndPointState.AuthenticationRequired);
 
             //wait for connect event or cancel event

@@ -179,8 +179,8 @@ namespace IXVEVO.Models.Core
             foreach (string key in _customData.Keys)
             {
                 serialized = serialized + XML_FRONT_START_TAG + key + XML_BACK_END_TAG;
-                // Formatting a string with "{0}" returns it unchanged.
-                serialized = serialized + string.Format(CultureInfo.CurrentCulture, "{0}", _customData[key]);
+                // Values are escaped, so & and < in them survive the parse.
+                serialized = serialized + System.Security.SecurityElement.Escape(string.Format(CultureInfo.CurrentCulture, "{0}", _customData[key]));
                 serialized = serialized + XML_FRONT_ENDTAG + key + XML_BACK_END_TAG;
             }
 

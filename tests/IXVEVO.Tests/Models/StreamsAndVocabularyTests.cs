@@ -22,7 +22,8 @@ namespace IXVEVO.Tests.Models
                 var buffer = new byte[16];
 
                 var pending = reader.ReadAsync(buffer, 0, buffer.Length, source.Token);
-                Assert.False(pending.Wait(200));
+                await Task.WhenAny(pending, Task.Delay(200));
+                Assert.False(pending.IsCompleted);
                 lock (file)
                 {
                     file.Seek(0, SeekOrigin.End);

@@ -29,7 +29,16 @@ namespace IXVEVO.Models.EndPoints.Interfaces
         NeedsPassphrase,        // Indicates Username is cached along with a passphrase is required.
         NeedsUserInteraction,   // EndPoint process success requires user interaction. This is typically the case when user is in product panel.
         InvalidCredentials,     // Invalid Username/Password combination.
-        Active = Ready
+        Active = Ready,
+
+        // Names the cloud end point (EvraVel) reports, joined to the states above.
+        Sending = Busy,
+        Success = Ready,
+        Faulted = Error,
+        Disconnecting = Aborted,
+        Idle = Disconnected,
+        AuthenticationRequired = NeedsCredentials,
+        Invalid = InvalidCredentials
     }
 
     public interface IEndPointStatus
