@@ -126,6 +126,7 @@ namespace EvraVel
                 serverUrl = serverUrl.Substring(indexHttp + ("://").Length);
             }
             _deliveryAttributes.Properties.Add("DestinationAddress", serverUrl);
+            Address = serverUrl;
         }
 
         /// <summary>

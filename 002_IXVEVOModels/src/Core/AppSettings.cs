@@ -116,12 +116,12 @@ namespace IXVEVO.Models.Core
         /// <returns>the new current directory</returns>
         public static string AdjustCurrentDirectory()
         {
-            // CodeBase is a file URI. After the file name is stripped, the rest is still in URI
-            // form, so it goes back through Uri.LocalPath before it is used as a directory.
-            string path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().CodeBase);
+            // CodeBase is a file URI; it goes through Uri.LocalPath before the file name is
+            // stripped, so the directory is a local path on every platform.
+            string path = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath);
             if (!String.IsNullOrEmpty(path))
             {
-                Directory.SetCurrentDirectory(new Uri(path).LocalPath);
+                Directory.SetCurrentDirectory(path);
             }
             // Returns the current directory whether or not it was changed above.
             return Environment.CurrentDirectory;

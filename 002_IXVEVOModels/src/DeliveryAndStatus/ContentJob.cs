@@ -337,10 +337,9 @@ namespace IXVEVO.Models.DeliveryAndStatus
                 {
                     taskResult = await task;
                 }
-                catch(AggregateException)
+                catch(Exception)
                 {
-                    // ignore any exceptions here, because that implies we were canceled in the middle of cleanup
-                    // and the filter is long gone in this case
+                    // a failed or canceled filter counts as a failed task; the job still finishes
                 }
 
                 // Once success is false it stays false; filter results can only turn a successful
@@ -558,11 +557,12 @@ namespace IXVEVO.Models.DeliveryAndStatus
             {
                 NotifyOnNext(new JobStateEvent(this, State = ContentJobState.Resuming));
 
-                // What resume means depends on how far processing got: before a run the job just
-                // starts, during a run delivery continues, and after a run the job is restarted.
+                // What resume means depends on how far processing got: before a run the job goes
+                // back to Pending for the manager to start, during a run delivery continues, and
+                // after a run the job is restarted.
                 if(_jobProcessingState == JobProcessingState.ProcessingNotStarted)
                 {
-                    NotifyOnNext(new JobStateEvent(this, State = ContentJobState.Started));
+                    NotifyOnNext(new JobStateEvent(this, State = ContentJobState.Pending));
                     returnValue = JobDelivery.Execute(StateOperation.Resume);
                 }
                 else if(_jobProcessingState == JobProcessingState.ProcessingStarted)
@@ -761,15 +761,14 @@ namespace IXVEVO.Models.DeliveryAndStatus
                 // check to see if the state needs to be updated
                 if(transition && newState != ContentJobState.Pending)
                 {
-                    if(State != newState)
-                    {
-                        NotifyOnNext(new JobStateEvent(this, State = newState, byteCount));
-                    }
-
-                    // if we get a cancel from the HPIM, alert all the filters, so we can cancel on that side
-                    if(State == ContentJobState.Canceled)
+                    // if we get a cancel from the HPIM, cancel the job, which alerts all the filters too
+                    if(newState == ContentJobState.Canceled)
                     {
                         Execute(StateOperation.Cancel);
+                    }
+                    else if(State != newState)
+                    {
+                        NotifyOnNext(new JobStateEvent(this, State = newState, byteCount));
                     }
                 }
             }
@@ -869,13 +868,15 @@ namespace IXVEVO.Models.DeliveryAndStatus
                 // check to see if the state needs to be updated
                 if(transition && newState != ContentJobState.Pending && State != newState)
                 {
-                    State = newState;
-                    NotifyOnNext(new JobStateEvent(this, State, jse.ByteCount));
-
-                    // if we get a cancel from the HPIM, alert all the filters, so we can cancel on that side
-                    if(State == ContentJobState.Canceled)
+                    // if a filter cancels, cancel the job, which alerts the other filters too
+                    if(newState == ContentJobState.Canceled)
                     {
                         Execute(StateOperation.Cancel);
+                    }
+                    else
+                    {
+                        State = newState;
+                        NotifyOnNext(new JobStateEvent(this, State, jse.ByteCount));
                     }
                 }
             }

@@ -210,7 +210,7 @@ namespace IXVEVO.Models.DeliveryAndStatus
                                 var timeDiff = DateTime.Now - lastEventTime;
                                 // Example: 2 min 15 s since the last activity gives 135, which
                                 // passes the default 90-second limit.
-                                var totalSecs = timeDiff.Minutes * 60 + timeDiff.Seconds;
+                                var totalSecs = timeDiff.TotalSeconds;
                                 if (InactiveJobsTimeoutInSeconds < totalSecs)
                                 {
                                     // Restarting the clock means Idle is reported again only after
@@ -296,7 +296,7 @@ namespace IXVEVO.Models.DeliveryAndStatus
                 // delete any completed jobs in the queue
                 var timeDiff = DateTime.Now - kvp.Value;
                 // Example: a job marked finished at 10:00:00 is first eligible at 10:00:03.
-                if (timeDiff.Seconds > DELETE_COMPLETED_JOBS_TIMEOUT)
+                if (timeDiff.TotalSeconds > DELETE_COMPLETED_JOBS_TIMEOUT)
                 {
                     IContentJob<IEvent> job;
                     var jobRemoved = false;

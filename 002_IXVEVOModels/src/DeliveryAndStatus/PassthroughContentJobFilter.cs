@@ -22,8 +22,7 @@ namespace IXVEVO.Models.DeliveryAndStatus
         /// <param name="mimeType">The MIME type of the content</param>
         public PassthroughContentJobFilter(IJobConfiguration jobConfig, string mimeType) : base(jobConfig, 20480)
         {
-            // Argument order here differs from the other Validator calls in these files.
-            Validator.ThrowIfNullOrEmpty("mimeType", mimeType);
+            Validator.ThrowIfNullOrEmpty(mimeType, "mimeType");
             MimeType = mimeType;
         }
 

@@ -25,8 +25,9 @@ namespace IXVEVO.Models.Factory
             // Make sure the singleton has been constructed by checking the instance
             Validator.ThrowIfCondition<NullReferenceException>(_instance == null);
 
-            // Return the appropriate factory
-            return _instance._factories[type];
+            // Return the appropriate factory, or null when none is registered for the type
+            IFactory factory;
+            return _instance._factories.TryGetValue(type, out factory) ? factory : null;
         }
 
         /// <summary>

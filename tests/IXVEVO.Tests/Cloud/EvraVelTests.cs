@@ -61,7 +61,7 @@ namespace IXVEVO.Tests.Cloud
             }
         }
 
-        private static void SignIn()
+        internal static void SignIn()
         {
             var credentials = HPCredential.Create();
             credentials.User = CloudFixture.Email;

@@ -367,10 +367,9 @@ namespace IXVEVO.Models.DeliveryAndStatus.Delivery
 			State = DeliveryState.Initializing;
 			NotifyOnNext(new DeliveryJobEvent(this, endPoint));
 
-			// Polls the endpoint state about once a second and reports each poll. The loop ends
-			// only when the endpoint is Aborted or Offline, or when the caller or Shutdown
-			// cancels.
-			while (endPoint.Status.State != EndPointState.Aborted && endPoint.Status.State != EndPointState.Offline && !cancelToken.IsCancellationRequested && !_stopToken.IsCancellationRequested)
+			// Polls the endpoint state and reports each poll. The loop ends when the endpoint is
+			// Ready, Aborted or Offline, or when the caller or Shutdown cancels.
+			while (endPoint.Status.State != EndPointState.Ready && endPoint.Status.State != EndPointState.Aborted && endPoint.Status.State != EndPointState.Offline && !cancelToken.IsCancellationRequested && !_stopToken.IsCancellationRequested)
 			{
 				_deliveryService.UpdateDeliveryEndPointStateAsync(endPoint, cancelToken, 1000).Wait();
 				NotifyOnNext(new DeliveryJobEvent(this, endPoint));
