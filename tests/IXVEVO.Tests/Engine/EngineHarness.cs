@@ -29,14 +29,14 @@ namespace IXVEVO.Tests.Engine
         public readonly ConcurrentQueue<JobManagerState> ManagerStates = new ConcurrentQueue<JobManagerState>();
         public int ProgressEvents;
 
-        public EngineHarness(CloudFixture cloud, DeliveryPausedState pausedState = DeliveryPausedState.NotPaused)
+        public EngineHarness(CloudFixture cloud, DeliveryPausedState pausedState = DeliveryPausedState.NotPaused, Func<ContentJobManager, IJobMonitor> monitor = null)
         {
             _cloud = cloud;
             new ContentFactorySingleton();
             Manager = new ContentJobManager(new ContentJobQueue()) { DeliveryPausedState = pausedState };
             Manager.Subscribe(this);
             Manager.JobQueue.Subscribe(this);
-            _loop = Manager.StartAsync(null);
+            _loop = Manager.StartAsync(monitor == null ? null : monitor(Manager));
             CloudFixture.WaitUntil(() => ManagerStates.Contains(JobManagerState.ProcessingJobs));
         }
 
