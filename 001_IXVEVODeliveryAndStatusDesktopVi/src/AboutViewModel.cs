@@ -5,7 +5,6 @@ using System.Reflection;
 using System.Windows;
 using System.Xml.XPath;
 using IXVEVO.Models.Core;
-using IXVEVO.Models.Notification;
 using IXVEVO.DeliveryAndStatus.Desktop.ViewModels.Interfaces;
 using Microsoft.Practices.Prism.Mvvm;
 

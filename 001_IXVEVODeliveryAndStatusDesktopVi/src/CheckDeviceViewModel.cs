@@ -8,7 +8,7 @@ namespace IXVEVO.DeliveryAndStatus.Desktop.ViewModels
     using IXVEVO.Models.Events.Interfaces;
     using IXVEVO.Models.Observe.Interfaces;
     using Microsoft.Practices.Prism.Commands;
-    using Models.Core;
+    using IXVEVO.Models.Core;
 
     /// <summary>ViewModel used to inform the application of the status Client device.</summary>
     public class CheckDeviceViewModel : UserPromptViewModelBase

@@ -1,7 +1,7 @@
 namespace IXVEVO.DeliveryAndStatus.Desktop.ViewModels
 {
     using Microsoft.Practices.Prism.Commands;
-    using Models.Core;
+    using IXVEVO.Models.Core;
     using Utilities;
 
     /// <summary>Class which represents DataContext for a single job in delivery queue.</summary>

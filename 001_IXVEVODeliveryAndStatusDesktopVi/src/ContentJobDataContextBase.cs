@@ -7,7 +7,7 @@ namespace IXVEVO.DeliveryAndStatus.Desktop.ViewModels
     using Interfaces;
     using Microsoft.Practices.Prism.Commands;
     using Microsoft.Practices.Prism.Mvvm;
-    using Models.Core;
+    using IXVEVO.Models.Core;
     using System.IO;
     using System.Windows;
     using System.Windows.Media;
@@ -217,9 +217,8 @@ namespace IXVEVO.DeliveryAndStatus.Desktop.ViewModels
             // would read as two metric values joined by a slash, formatted by BtyesConverter.
             JobSize = BtyesConverter.BytesToMetric(statusData.BytesDelivered, resources, 0)
                 + @"/" + BtyesConverter.BytesToMetric(statusData.JobSize, resources, 0);
-            // InitializeJobImage only loads an image when PreviewImage is null, so this call has
-            // no effect on an image that is already loaded.
-            if (PreviewImage != null)
+            // A preview that was not there before is looked for again on each update.
+            if (PreviewImage == null)
             {
                 InitializeJobImage(statusData.ContentFolder);
             }

@@ -10,11 +10,11 @@ namespace IXVEVO.DeliveryAndStatus.Desktop.ViewModels
     using Microsoft.Practices.Prism.Commands;
 
     using Interfaces;
-    using Models.Core;
-    using Models.DeliveryAndStatus.Events;
-    using Models.DeliveryAndStatus.Interfaces;
-    using Models.Events.Interfaces;
-    using Models.Observe.Interfaces;
+    using IXVEVO.Models.Core;
+    using IXVEVO.Models.DeliveryAndStatus.Events;
+    using IXVEVO.Models.DeliveryAndStatus.Interfaces;
+    using IXVEVO.Models.Events.Interfaces;
+    using IXVEVO.Models.Observe.Interfaces;
 
     /// <summary>
     /// Encapsulates the data and commands related to the <see cref="IContentJob{TEvent}"/> managed content delivery.
@@ -344,10 +344,10 @@ namespace IXVEVO.DeliveryAndStatus.Desktop.ViewModels
                 this._userPromptPresenter.CloseActivePrompt();
             }
 
-            // IsActive is refreshed for every command after each status change. Only Resume and
-            // Cancel also raise CanExecuteChanged, so a bound Pause button relies on IsActive
-            // alone.
+            // IsActive is refreshed for every command after each status change, and Pause, Resume
+            // and Cancel raise CanExecuteChanged.
             this.PauseJobCommand.IsActive = this.PauseJobCommand.CanExecute();
+            this.PauseJobCommand.RaiseCanExecuteChanged();
             this.ResumeJobCommand.IsActive = this.ResumeJobCommand.CanExecute();
             this.ResumeJobCommand.RaiseCanExecuteChanged();
             this.ChangeJobDestination.IsActive = this.ChangeJobDestination.CanExecute();

@@ -6,7 +6,7 @@ namespace IXVEVO.DeliveryAndStatus.Desktop.ViewModels
     using Microsoft.Practices.Prism.Mvvm;
 
     using Interfaces;
-    using Models.Core;
+    using IXVEVO.Models.Core;
 
     /// <summary>
     /// Provides a base data context and view model for a collection of managed content delivery jobs.

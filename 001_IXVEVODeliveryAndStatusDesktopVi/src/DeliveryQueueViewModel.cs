@@ -242,7 +242,7 @@ namespace IXVEVO.DeliveryAndStatus.Desktop.ViewModels
         /// <returns>true/false</returns>
         private bool CanExecuteCancelAllCommand()
         {
-            return HasDeliveries;
+            return HasCancelableDeliveries;
         }
 
         /// <summary>

@@ -1,11 +1,7 @@
 using IXVEVO.DeliveryAndStatus.Desktop.App.Interfaces;
-using IXVEVO.DeliveryAndStatus.Desktop.App.Utilities;
 using IXVEVO.DeliveryAndStatus.Desktop.ViewModels.Interfaces;
-using IXVEVO.DeliveryAndStatus.Models;
 using IXVEVO.Models.Core;
-using IXVEVO.Models.Diagnostics.Interfaces;
 using IXVEVO.Models.EndPoints.Interfaces;
-using IXVEVO.Models.ExceptionHandling.Interfaces;
 using System;
 using System.Linq;
 using System.Text;

@@ -1,9 +1,7 @@
 using IXVEVO.DeliveryAndStatus.Desktop.App.Interfaces;
-using IXVEVO.DeliveryAndStatus.Desktop.App.ViewModels.Interfaces;
 using IXVEVO.Models.Core;
 using IXVEVO.Models.EndPoints.Interfaces;
 using IXVEVO.Models.Events.Interfaces;
-using IXVEVO.Models.ExceptionHandling.Interfaces;
 using System;
 using System.Linq;
 using System.Threading.Tasks;

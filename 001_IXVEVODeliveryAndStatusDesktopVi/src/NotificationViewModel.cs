@@ -2,7 +2,6 @@ using System;
 using System.Collections.Specialized;
 using System.Linq;
 using System.Windows.Threading;
-using IXVEVO.DeliveryAndStatus.Desktop.Models.ExtensionData;
 using IXVEVO.DeliveryAndStatus.Desktop.ViewModels.Events;
 using IXVEVO.DeliveryAndStatus.Desktop.ViewModels.Interfaces;
 using IXVEVO.Models.Core;

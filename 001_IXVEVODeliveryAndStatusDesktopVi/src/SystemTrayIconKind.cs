@@ -13,6 +13,7 @@ namespace IXVEVO.DeliveryAndStatus.Desktop.ViewModels
         /// </summary>
         Normal,
         Error,
-        Paused
+        Paused,
+        Active = Normal
     }
 }

@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using System.ComponentModel.Composition;
 using IXVEVO.DeliveryAndStatus.Desktop.App.Interfaces;
-using IXVEVO.DeliveryAndStatus.Desktop.App.ViewLocator;
 using IXVEVO.DeliveryAndStatus.Desktop.ViewModels.Commands;
 using Microsoft.Practices.Prism.Mvvm;
 

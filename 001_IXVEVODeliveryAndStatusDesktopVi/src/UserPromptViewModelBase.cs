@@ -3,11 +3,9 @@ using System.ComponentModel.Composition;
 using System.Threading.Tasks;
 using System.Windows;
 using IXVEVO.Models.Core;
-using IXVEVO.Models.Localize;
 using IXVEVO.Models.Observe;
 using IXVEVO.Models.Observe.Interfaces;
 using IXVEVO.DeliveryAndStatus.Desktop.App.Interfaces;
-using IXVEVO.DeliveryAndStatus.Desktop.App.ViewLocator;
 using IXVEVO.DeliveryAndStatus.Desktop.ViewModels.Commands;
 using IXVEVO.Models.Events.Interfaces;
 using IXVEVO.Models.EndPoints.Interfaces;
@@ -85,7 +83,7 @@ namespace IXVEVO.DeliveryAndStatus.Desktop.ViewModels
         protected virtual void OnCancelCommand(object o)
         {
             Status = UserPromptStatus.Canceled;
-            Window window = Validator.SafeCast<Window>(o);
+            Window window = o as Window;
             if (window != null)
             {
                 // DialogResult is set before Close so ShowDialog returns false to the caller.
@@ -98,7 +96,7 @@ namespace IXVEVO.DeliveryAndStatus.Desktop.ViewModels
         {
             Status = UserPromptStatus.Success;
 
-            Window window = Validator.SafeCast<Window>(o);
+            Window window = o as Window;
             if (window != null)
             {
                 // Setting DialogResult true makes ShowDialog return true, matching the Success

@@ -2,7 +2,7 @@ namespace IXVEVO.DeliveryAndStatus.Desktop.ViewModels.Events
 {
     using System;
     using Interfaces;
-    using Models.Core;
+    using IXVEVO.Models.Core;
 
     /// <summary>Class defining the event arguments used by the DeliveryQueueViewModel.</summary>
     public class DeliveryEventArgs : EventArgs

@@ -1,7 +1,7 @@
 namespace IXVEVO.DeliveryAndStatus.Desktop.ViewModels.Events
 {
     using System;
-    using Models.Core;
+    using IXVEVO.Models.Core;
 
     /// <summary>Class used by the WeakEvent to place the target object in the delegates closure.</summary>
     /// <typeparam name="T">Type of arguments used by the owners event.</typeparam>

@@ -1,7 +1,7 @@
 namespace IXVEVO.DeliveryAndStatus.Desktop.ViewModels.Events
 {
     using System;
-    using Models.Core;
+    using IXVEVO.Models.Core;
 
     /// <summary>
     /// Class to define the user interaction required event args.

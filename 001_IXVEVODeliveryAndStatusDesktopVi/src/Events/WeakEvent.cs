@@ -2,7 +2,7 @@ namespace IXVEVO.DeliveryAndStatus.Desktop.ViewModels.Events
 {
     using System;
     using System.Collections.Generic;
-    using Models.Core;
+    using IXVEVO.Models.Core;
 
     /// <summary>Represents a weakly referenced event.
     ///

@@ -4,7 +4,7 @@ namespace IXVEVO.DeliveryAndStatus.Desktop.ViewModels.Utilities
     using System.Globalization;
 
     using Interfaces;
-    using Models.Core;
+    using IXVEVO.Models.Core;
 
     /// <summary>
     /// Describes a class for converting bytes to a readable metric.
@@ -36,15 +36,16 @@ namespace IXVEVO.DeliveryAndStatus.Desktop.ViewModels.Utilities
             double kbValue = Math.Round(byteValue / (double)ONE_KB, decimalPlaces);
             // ReSharper restore PossibleLossOfFraction
 
+            // The unit is chosen from the exact count, before rounding, so 1024 bytes read as 1 KB.
             // UI Composition mere concatenation leveraging precreated resources for c10n and localization
             // Assume culture locale and bitness is the same for both events values and localized resources
-            string metricStr = tbValue > 1
+            string metricStr = byteValue >= ONE_TB
                                      ? string.Format(CultureInfo.CurrentUICulture, resources.GetString("UnitTarabyteTemplate") ?? "??", tbValue)
-                                     : (gbValue > 1)
+                                     : (byteValue >= ONE_GB)
                                          ? string.Format(System.Globalization.CultureInfo.CurrentUICulture, resources.GetString("UnitGigabyteTemplate") ?? "??", gbValue)
-                                         : (mbValue > 1)
+                                         : (byteValue >= ONE_MB)
                                              ? string.Format(CultureInfo.CurrentUICulture, resources.GetString("UnitMegabyteTemplate") ?? "??", mbValue)
-                                             : (kbValue > 1)
+                                             : (byteValue >= ONE_KB)
                                                  ? string.Format(CultureInfo.CurrentUICulture, resources.GetString("UnitKilobyteTemplate") ?? "??", kbValue)
                                                  : string.Format(CultureInfo.CurrentUICulture, resources.GetString("UnitByteTemplate") ?? "??", Math.Round((double)byteValue, decimalPlaces));
             return metricStr;

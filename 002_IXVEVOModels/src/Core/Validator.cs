@@ -142,7 +142,7 @@ namespace IXVEVO.Models.Core
         /// <param name="value">value to cast</param>
         /// <returns>cast object</returns>
         [DebuggerStepThrough]
-        public static T SafeCast<T>(object value)
+        public static T SafeCast<T>(this object value)
             where T : class
         {
             // A null value throws ArgumentNullException rather than InvalidCastException.

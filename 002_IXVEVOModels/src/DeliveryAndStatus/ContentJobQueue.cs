@@ -114,7 +114,7 @@ namespace IXVEVO.Models.DeliveryAndStatus
                 // already tracked under another package is not moved.
                 jobPackage.AddJob(job);
 
-                NotifyOnNext(new JobStateEvent(job, job.State));
+                NotifyOnNext(new JobStateEvent(job, ContentJobState.Initialized));
             }
         }
 

@@ -37,7 +37,8 @@ namespace IXVEVO.Tests.Engine
 
                 Assert.Equal(Encoding.ASCII.GetBytes("%PDF-1.4 minutes %%EOF"), engine.Stored("Minutes"));
                 var states = engine.States.Where(s => s.Item1 == job.JobConfiguration.Uuid).Select(s => s.Item2).ToList();
-                Assert.True(states.IndexOf(ContentJobState.Pending) < states.IndexOf(ContentJobState.Sending));
+                Assert.Equal(ContentJobState.Initialized, states[0]);
+                Assert.True(states.IndexOf(ContentJobState.Started) < states.IndexOf(ContentJobState.Sending));
                 Assert.True(states.IndexOf(ContentJobState.Sending) < states.IndexOf(ContentJobState.Completed));
                 Assert.True(engine.ProgressEvents > 0);
                 Assert.Empty(engine.Manager.JobQueue.Jobs);

@@ -11,6 +11,7 @@ namespace IXVEVO.Models.DeliveryAndStatus.Events
         ProcessingJobs,
         Idle,
         ShuttingDown,
-        Shutdown
+        Shutdown,
+        Discarded = Idle    // The view models' name for the manager idling out.
     }
 }

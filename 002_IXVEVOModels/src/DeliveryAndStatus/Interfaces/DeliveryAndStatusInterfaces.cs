@@ -88,7 +88,35 @@ namespace IXVEVO.Models.DeliveryAndStatus.Interfaces
         Pending,
         Offline,
         NeedsAssistance,
-        FatalError
+        FatalError,
+
+        // States the desktop view models name that the engine has no counterpart for.
+        Initialized,    // Raised by the queue when a job is added to it.
+        UserCancelling,
+        JobExpired,
+        Rasterizing,
+        Scaling,
+        Spooling,
+        WaitingOnApp,
+        Retrying,
+        StartPending,
+        JobQueued,
+        FailedPaused,
+
+        // The view models' names for the states above.
+        Successful = Completed,
+        Complete = Completed,
+        UserCancelled = Canceled,
+        Cancelling = Canceling,
+        SystemCancelled = Shutdown,
+        ProcessingInputFile = Started,
+        Delivering = Sending,
+        UserPaused = Pausing,
+        WirelessDirectPassphrase = NeedsAssistance,
+        ErrorOffline = Offline,
+        Failed = Error,
+        FailedRetry = FatalError,
+        MaximumRetryDuration = Aborted
     }
 
     /// <summary>
@@ -101,7 +129,8 @@ namespace IXVEVO.Models.DeliveryAndStatus.Interfaces
         Shutdown,
         Resume,
         Pending,
-        Restart
+        Restart,
+        Release         // The view is done with the job; its keep-alive is already released.
     }
 
     /// <summary>

@@ -38,7 +38,14 @@ namespace IXVEVO.Models.EndPoints.Interfaces
         Disconnecting = Aborted,
         Idle = Disconnected,
         AuthenticationRequired = NeedsCredentials,
-        Invalid = InvalidCredentials
+        Invalid = InvalidCredentials,
+
+        // Names the desktop view models use.
+        DeviceError = Error,
+        PromptingUserForEmail = NeedsCredentials,
+        PromptingUserForPin = NeedsPin,
+        Initialized = InvalidCredentials + 1,
+        Closed
     }
 
     public interface IEndPointStatus

@@ -6,10 +6,10 @@ namespace IXVEVO.Models.EndPoints.Interfaces
     public interface IIPPSAuththenticate
     {
         /// <summary>
-        /// outError is passed by ref, so the caller must initialise it before the call and can read
-        /// it afterwards.
+        /// outError is an out parameter: it tells the caller, after the call, whether the failure was
+        /// a connection error.
         /// </summary>
-        bool IppsAuthenticate(string username, string password, bool rememberMe, ref bool outError);
+        bool IppsAuthenticate(string username, string password, bool rememberMe, out bool outError);
         void IppsAuthenticateCancel();
         bool IsIppsConnectionTrusted(bool refresh);
         bool TrustIppsConnection();
