@@ -529,14 +529,14 @@ namespace IXVEVO.Models.DeliveryAndStatus
         private bool Pause()
         {
             bool returnValue = false;
-            // Pausing is refused while sending, after a fatal error and when no run is in
-            // progress, so a job that has not started cannot be paused through here.
+            // Pausing is refused while sending, after a fatal error and once the run is over; a
+            // queued job that has not started is held until it is resumed.
             if(State != ContentJobState.Pausing &&
                 State != ContentJobState.Paused &&
                 State != ContentJobState.Completed &&
                 State != ContentJobState.Sending &&
                 !IsFatalErrorActive &&
-                !IsJobComplete)
+                _jobProcessingState != JobProcessingState.ProcessingComplete)
             {
                 NotifyOnNext(new JobStateEvent(this, State = ContentJobState.Pausing));
                 returnValue = JobDelivery.Execute(StateOperation.Pause);

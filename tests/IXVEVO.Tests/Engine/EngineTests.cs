@@ -70,15 +70,24 @@ namespace IXVEVO.Tests.Engine
             EvraVelTests.SignIn();
             using (var engine = new EngineHarness(_cloud, DeliveryPausedState.Paused))
             {
-                var job = engine.Submit(engine.Package("Held", CloudFixture.App, "%PDF held"));
-                Thread.Sleep(1500);
-                Assert.Equal(ContentJobState.Paused, job.State);
-                Assert.Null(engine.Stored("Held"));
-
+                var held = engine.Submit(engine.Package("Held", CloudFixture.App, "%PDF held"));
                 engine.Manager.DeliveryPausedState = DeliveryPausedState.NotPaused;
-                Assert.True(job.Execute(StateOperation.Resume));
-                engine.WaitFor(job, ContentJobState.Completed);
+                engine.Manager.MaxActiveJobs = 0;
+                var queued = engine.Submit(engine.Package("Queued", CloudFixture.App, "%PDF queued"));
+                Assert.True(queued.Execute(StateOperation.Pause));
+                engine.Manager.MaxActiveJobs = 3;
+                Thread.Sleep(1500);
+                Assert.Equal(ContentJobState.Paused, held.State);
+                Assert.Equal(ContentJobState.Paused, queued.State);
+                Assert.Null(engine.Stored("Held"));
+                Assert.Null(engine.Stored("Queued"));
+
+                Assert.True(held.Execute(StateOperation.Resume));
+                Assert.True(queued.Execute(StateOperation.Resume));
+                engine.WaitFor(held, ContentJobState.Completed);
+                engine.WaitFor(queued, ContentJobState.Completed);
                 Assert.NotNull(engine.Stored("Held"));
+                Assert.NotNull(engine.Stored("Queued"));
             }
         }
 
