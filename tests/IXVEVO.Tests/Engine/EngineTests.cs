@@ -129,6 +129,22 @@ namespace IXVEVO.Tests.Engine
         }
 
         [Fact]
+        public void CancelFromTheFilterSideCancelsTheWholeJob()
+        {
+            using (var engine = new EngineHarness(_cloud))
+            {
+                var job = engine.Submit(engine.Package("Filtered", CloudFixture.App, "%PDF filtered"));
+                engine.WaitFor(job, ContentJobState.NeedsAssistance);
+                var filters = (System.Collections.IList)typeof(ContentJob).GetField("_jobFilters", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(job);
+                ((IStateOperation)filters[0]).Execute(StateOperation.Cancel);
+
+                // The delivery waiting for a sign-in is cancelled too, so the job finishes and is purged.
+                engine.WaitFor(job, ContentJobState.Deleted);
+                Assert.Null(engine.Stored("Filtered"));
+            }
+        }
+
+        [Fact]
         public void UnknownDestinationEndsInErrorAndTheManagerGoesOn()
         {
             EvraVelTests.SignIn();
