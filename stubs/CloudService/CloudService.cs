@@ -7,7 +7,8 @@
 //   GET  /api/apps            "Authorization: Bearer TOKEN": 200 {"data":[app...]} with one print
 //                             app per --app (apiUrl points back here), else 401.
 //   POST /v2/documents/print  "Authorization: Bearer TOKEN", multipart/form-data (chunked or not):
-//                             the "file" part is stored in the store folder under its file name;
+//                             the "file" part is stored in the store folder under its file name,
+//                             the "profile" part (print intent) beside it as NAME.profile;
 //                             200, or 401 without a valid token, 400 without a file part.
 //   GET  /splash/PATH         the file PATH of the splash folder (/splash/ serves index.html).
 using System;
@@ -211,6 +212,8 @@ namespace CloudService
             {
                 starts.Add(i);
             }
+            string fileName = null, profile = null;
+            byte[] content = null;
             for (int p = 0; at >= 0 && p < starts.Count; p++)
             {
                 int begin = starts[p] + delimiter.Length + 2;
@@ -221,22 +224,35 @@ namespace CloudService
                     continue;
                 }
                 string headers = Encoding.UTF8.GetString(body, begin, headerEnd - begin);
+                int contentStart = headerEnd + 4;
+                if (p + 1 < starts.Count && end - contentStart >= 2 && body[end - 2] == '\r' && body[end - 1] == '\n')
+                {
+                    end -= 2;
+                }
                 int nameAt = headers.IndexOf("filename=\"");
                 if (headers.Contains("name=\"file\"") && nameAt >= 0)
                 {
-                    string fileName = headers.Substring(nameAt + 10, headers.IndexOf('"', nameAt + 10) - nameAt - 10);
-                    int contentStart = headerEnd + 4;
-                    if (p + 1 < starts.Count && end - contentStart >= 2 && body[end - 2] == '\r' && body[end - 1] == '\n')
-                    {
-                        end -= 2;
-                    }
-                    var content = new byte[Math.Max(0, end - contentStart)];
+                    fileName = headers.Substring(nameAt + 10, headers.IndexOf('"', nameAt + 10) - nameAt - 10);
+                    content = new byte[Math.Max(0, end - contentStart)];
                     Array.Copy(body, contentStart, content, 0, content.Length);
-                    File.WriteAllBytes(Path.Combine(_storeFolder, Path.GetFileName(fileName)), content);
-                    Console.WriteLine("stored " + fileName + " (" + content.Length + " bytes)");
-                    Reply(context, 200, "{}");
-                    return;
                 }
+                else if (headers.Contains("name=\"profile\""))
+                {
+                    profile = Encoding.UTF8.GetString(body, contentStart, Math.Max(0, end - contentStart));
+                }
+            }
+            if (fileName != null)
+            {
+                // The job's print intent (the profile part), when sent, is kept beside the file.
+                string file = Path.Combine(_storeFolder, Path.GetFileName(fileName));
+                File.WriteAllBytes(file, content);
+                if (profile != null)
+                {
+                    File.WriteAllText(file + ".profile", profile);
+                }
+                Console.WriteLine("stored " + fileName + " (" + content.Length + " bytes)");
+                Reply(context, 200, "{}");
+                return;
             }
             Reply(context, 400, "");
         }

@@ -174,6 +174,11 @@ namespace IXVEVO.Tests.Cloud
 
                 Assert.Equal(EndPointState.Ready, endPoint.Status.State);
                 Assert.Equal(document, File.ReadAllBytes(Path.Combine(_cloud.StoreFolder, "Report")));
+                string intent = File.ReadAllText(Path.Combine(_cloud.StoreFolder, "Report.profile"));
+                Assert.Contains("\"copies_i\": 2", intent);
+                Assert.Contains("\"duplex_t\": \"TwoSidedLongEdge\"", intent);
+                Assert.Contains("\"colorMode_t\": \"Monochrome\"", intent);
+                Assert.Contains("\"orientation_t\": \"Landscape\"", intent);
                 Assert.Contains(EndPointState.Busy, recorder.States);
             }
         }
