@@ -108,9 +108,10 @@ namespace IXVEVO.Models.DeliveryAndStatus
             {
                 var config = new CustomDataXml();
                 string sourceFile;
-                if (IsCustomData(file))
+                string text = File.ReadAllText(file);
+                if (IsCustomData(text))
                 {
-                    config.SetXmlString(File.ReadAllText(file));
+                    config.SetXmlString(text);
                     if (config.GetTagValue("SourceFile", out sourceFile))
                     {
                         package.AddJobConfig(file);
@@ -136,11 +137,11 @@ namespace IXVEVO.Models.DeliveryAndStatus
             }
         }
 
-        private static bool IsCustomData(string file)
+        private static bool IsCustomData(string xml)
         {
             try
             {
-                using (var reader = XmlReader.Create(file))
+                using (var reader = XmlReader.Create(new StringReader(xml)))
                 {
                     return reader.MoveToContent() == XmlNodeType.Element && reader.Name == "CustomData";
                 }
