@@ -57,7 +57,10 @@ namespace IXVEVO.DeliveryAndStatus.Desktop.App
 
         private void OnNotificationChanged(object sender, PropertyChangedEventArgs e)
         {
-            Update();
+            if (e.PropertyName == nameof(NotificationViewModel.SystemTrayIconKind) || e.PropertyName == nameof(NotificationViewModel.ToolTipText))
+            {
+                Update();
+            }
         }
 
         private void Update()
