@@ -67,8 +67,19 @@ namespace IXVEVO.DeliveryAndStatus.Desktop.App
         {
             string tip = _notification.ToolTipText ?? string.Empty;
             _icon.Text = tip.Length > 63 ? tip.Substring(0, 63) : tip;
-            var stream = System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/Resources/Tray" + _notification.SystemTrayIconKind + ".ico")).Stream;
+            var stream = System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/Resources/" + IconFile(_notification.SystemTrayIconKind))).Stream;
             _icon.Icon = new Icon(stream);
+        }
+
+        // Active is an alias of Normal, so the file is chosen by value, never by the kind's name.
+        private static string IconFile(SystemTrayIconKind kind)
+        {
+            switch (kind)
+            {
+                case SystemTrayIconKind.Error: return "TrayError.ico";
+                case SystemTrayIconKind.Paused: return "TrayPaused.ico";
+                default: return "TrayNormal.ico"; // Normal, also named Active
+            }
         }
     }
 }
