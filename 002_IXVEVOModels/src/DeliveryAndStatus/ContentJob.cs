@@ -517,6 +517,13 @@ namespace IXVEVO.Models.DeliveryAndStatus
 
                     // if we are not processing, report the cancel right away
                     NotifyOnNext(new JobStateEvent(this, State));
+
+                    // a job that never started ends here, so it reports its completion as
+                    // ProcessContentAsync does for a run
+                    if(_jobProcessingState == JobProcessingState.ProcessingNotStarted)
+                    {
+                        NotifyOnComplete();
+                    }
                 }
 
                 returnValue = true;

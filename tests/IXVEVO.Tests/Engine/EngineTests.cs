@@ -7,7 +7,9 @@ using IXVEVO.Models.Cancellation;
 using IXVEVO.Models.DeliveryAndStatus;
 using IXVEVO.Models.DeliveryAndStatus.Delivery.Interfaces;
 using IXVEVO.Models.DeliveryAndStatus.Interfaces;
+using IXVEVO.Models.Events.Interfaces;
 using IXVEVO.Models.Factory;
+using IXVEVO.Models.Observe.Interfaces;
 using IXVEVO.Tests.Cloud;
 using Xunit;
 
@@ -141,6 +143,41 @@ namespace IXVEVO.Tests.Engine
                 // The delivery waiting for a sign-in is cancelled too, so the job finishes and is purged.
                 engine.WaitFor(job, ContentJobState.Deleted);
                 Assert.Null(engine.Stored("Filtered"));
+            }
+        }
+
+        /// <summary>
+        /// Holds a job alive until it reports its completion, as the desktop job view model does.
+        /// </summary>
+        private sealed class HoldUntilCompleted : IHPObserver<IEvent>
+        {
+            public HoldUntilCompleted(IContentJob<IEvent> job)
+            {
+                job.Subscribe(this);
+                job.IncrementKeepAlive();
+            }
+
+            public void OnCompleted(IHPObservable<IEvent> observable)
+            {
+                ((IContentJob<IEvent>)observable).DecrementKeepAlive();
+            }
+
+            public void OnError(Exception error, IHPObservable<IEvent> observable) { }
+
+            public void OnNext(IEvent value, IHPObservable<IEvent> observable) { }
+        }
+
+        [Fact]
+        public void JobCancelledBeforeItStartsCompletesAndIsPurged()
+        {
+            using (var engine = new EngineHarness(_cloud, DeliveryPausedState.Paused))
+            {
+                var job = engine.Submit(engine.Package("Unstarted", CloudFixture.App, "%PDF unstarted"));
+                var holder = new HoldUntilCompleted(job);
+                Assert.True(job.Execute(StateOperation.Cancel));
+                engine.WaitFor(job, ContentJobState.Deleted);
+                GC.KeepAlive(holder);
+                Assert.Null(engine.Stored("Unstarted"));
             }
         }
 
