@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -8,8 +9,10 @@ using System.Threading.Tasks;
 using System.Xml;
 using IXVEVO.Models.Cancellation;
 using IXVEVO.Models.Core;
+using IXVEVO.Models.DeliveryAndStatus.Events;
 using IXVEVO.Models.DeliveryAndStatus.Interfaces;
 using IXVEVO.Models.Events.Interfaces;
+using IXVEVO.Models.Observe.Interfaces;
 
 namespace IXVEVO.Models.DeliveryAndStatus
 {
@@ -17,9 +20,10 @@ namespace IXVEVO.Models.DeliveryAndStatus
     /// Watches the Print Box (AppSettings.JobsDirectory): each new folder, once nothing in it has
     /// changed for a second, becomes a job package of its job configuration files (CustomData XML)
     /// and the source files they name, handed to the manager. A folder without a job configuration
-    /// is skipped with a trace warning. While running it holds a lock file in the Print Box.
+    /// is skipped with a trace warning. Once the queue has purged (Deleted) the last job of a
+    /// folder it submitted, the folder is removed. While running it holds a lock file in the Print Box.
     /// </summary>
-    public class PrintBoxJobMonitor : IJobMonitor, IDisposable
+    public class PrintBoxJobMonitor : IJobMonitor, IHPObserver<IEvent>, IDisposable
     {
         private const string LOCK_FILE = ".monitor.lock";
         private const int POLL_INTERVAL_MS = 500;
@@ -27,6 +31,7 @@ namespace IXVEVO.Models.DeliveryAndStatus
 
         private readonly IContentJobManager<IEvent> _manager;
         private readonly HashSet<string> _seenFolders = new HashSet<string>();
+        private readonly ConcurrentQueue<string> _deletedFolders = new ConcurrentQueue<string>();
         private CancelTokenSource _stop;
         private FileStream _lock;
 
@@ -45,10 +50,12 @@ namespace IXVEVO.Models.DeliveryAndStatus
             _lock = new FileStream(Path.Combine(JobsDirectory, LOCK_FILE), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
             _stop = new CancelTokenSource();
             var stop = _stop;
+            _manager.JobQueue.Subscribe(this);
             return Task.Run(async () =>
             {
                 while (!stop.IsCancellationRequested)
                 {
+                    RemoveDeletedFolders();
                     foreach (string folder in Directory.GetDirectories(JobsDirectory).Where(IsNewAndSettled))
                     {
                         _seenFolders.Add(folder);
@@ -64,6 +71,7 @@ namespace IXVEVO.Models.DeliveryAndStatus
             if (_stop != null)
             {
                 _stop.Cancel();
+                _manager.JobQueue.Unsubscribe(this);
                 _lock.Dispose();
             }
         }
@@ -93,6 +101,48 @@ namespace IXVEVO.Models.DeliveryAndStatus
         public void Dispose()
         {
             Stop();
+        }
+
+        public void OnNext(IEvent value, IHPObservable<IEvent> observable)
+        {
+            var jobState = value as JobStateEvent;
+            if (jobState != null && jobState.State == ContentJobState.Deleted && jobState.TypedSource.JobConfiguration.JobConfigFile != null)
+            {
+                _deletedFolders.Enqueue(Path.GetDirectoryName(jobState.TypedSource.JobConfiguration.JobConfigFile));
+            }
+        }
+
+        public void OnCompleted(IHPObservable<IEvent> observable) { }
+
+        public void OnError(Exception error, IHPObservable<IEvent> observable) { }
+
+        /// <summary>
+        /// Removes each submitted folder whose jobs have all left the queue; runs on the polling
+        /// thread, after the queue has released the purged job's package.
+        /// </summary>
+        private void RemoveDeletedFolders()
+        {
+            string folder;
+            var retry = new List<string>();
+            while (_deletedFolders.TryDequeue(out folder))
+            {
+                string submitted = _seenFolders.FirstOrDefault(f => Path.GetFullPath(f) == folder);
+                if (submitted == null || _manager.JobQueue.Jobs.Values.Any(job => Path.GetDirectoryName(job.JobConfiguration.JobConfigFile) == folder))
+                {
+                    continue;
+                }
+                try
+                {
+                    Directory.Delete(submitted, true);
+                    _seenFolders.Remove(submitted);
+                }
+                catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+                {
+                    // a file still open: tried again at the next poll
+                    retry.Add(folder);
+                }
+            }
+            retry.ForEach(_deletedFolders.Enqueue);
         }
 
         private bool IsNewAndSettled(string folder)

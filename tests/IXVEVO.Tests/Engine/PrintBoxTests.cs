@@ -32,7 +32,7 @@ namespace IXVEVO.Tests.Engine
         }
 
         [Fact]
-        public void FoldersDroppedIntoThePrintBoxAreDeliveredAndPurged()
+        public void FoldersDroppedIntoThePrintBoxAreDeliveredPurgedAndRemoved()
         {
             EvraVelTests.SignIn();
             string box = Path.Combine(_cloud.Folder, "Print Box");
@@ -56,6 +56,13 @@ namespace IXVEVO.Tests.Engine
                     CloudFixture.WaitUntil(() => engine.Manager.JobQueue.Jobs.IsEmpty && engine.States.Count > 0, 30);
                     Assert.Contains(warnings.Lines, line => line.Contains("Empty") && line.Contains("no job configuration"));
                     Assert.True(new PrintBoxJobMonitor(engine.Manager, box).IsAnotherMonitorRunning());
+                    CloudFixture.WaitUntil(() => Directory.GetDirectories(box).Length == 1);
+                    Assert.True(Directory.Exists(Path.Combine(box, "Empty")));
+                }
+                using (var engine = new EngineHarness(_cloud, monitor: manager => new PrintBoxJobMonitor(manager, box)))
+                {
+                    System.Threading.Thread.Sleep(2500);
+                    Assert.Empty(engine.States);
                 }
                 Assert.False(new PrintBoxJobMonitor(new ContentJobManager(new ContentJobQueue()), box).IsAnotherMonitorRunning());
             }
