@@ -51,9 +51,16 @@ namespace IXVEVO.Models.Core
                 // On the free path, WaitAsync has already taken the slot. On the contended path,
                 // the continuation builds the Releaser once the slot is passed over.
                 // ExecuteSynchronously runs it on the thread that releases.
-                return waitTask.IsCompleted
-                    ? _releaser
-                    : waitTask.ContinueWith((_, state) => new Releaser((AsyncLock)state), this, cancelToken == null ? CancellationToken.None : cancelToken.Token, TaskContinuationOptions.ExecuteSynchronously, TaskScheduler.Default);
+                if (waitTask.IsCompleted)
+                {
+                    return _releaser;
+                }
+
+                var lockTask = waitTask.ContinueWith((_, state) => new Releaser((AsyncLock)state), this, cancelToken == null ? CancellationToken.None : cancelToken.Token, TaskContinuationOptions.ExecuteSynchronously, TaskScheduler.Default);
+                // A waiter cancelled before the slot reached it stays queued; the slot it is
+                // handed later goes straight back.
+                lockTask.ContinueWith(_ => waitTask.ContinueWith(__ => _semaphore.Release(), TaskContinuationOptions.ExecuteSynchronously), TaskContinuationOptions.OnlyOnCanceled | TaskContinuationOptions.ExecuteSynchronously);
+                return lockTask;
             }
         }
 

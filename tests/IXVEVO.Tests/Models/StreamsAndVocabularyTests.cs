@@ -84,5 +84,21 @@ namespace IXVEVO.Tests.Models
             Assert.False(copy.GetTagValue("DESTNAME", out value));
             Assert.True(copy.GetTagValue("Address_t", out value));
         }
+
+        [Fact]
+        public void AsyncLockWaiterCancelledBeforeTheReleaseLeavesTheLockFree()
+        {
+            var asyncLock = new AsyncLock();
+            var held = asyncLock.LockAsync().Result;
+            using (var source = new CancelTokenSource())
+            {
+                var waiter = asyncLock.LockAsync(source.Token);
+                source.Cancel();
+                Assert.True(waiter.IsCanceled);
+            }
+
+            held.Dispose();
+            Assert.True(asyncLock.LockAsync().Wait(2000));
+        }
     }
 }
