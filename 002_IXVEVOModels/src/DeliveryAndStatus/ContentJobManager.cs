@@ -388,6 +388,10 @@ namespace IXVEVO.Models.DeliveryAndStatus
             {
                 if (disposing)
                 {
+                    // A running loop is shut down and waited for first, so it neither waits on
+                    // the disposed handles nor reads the cleared JobQueue.
+                    Shutdown();
+                    SpinWait.SpinUntil(() => !Running);
                     // Dispose of ManagedResources
                     ObjectExtension.DisposeObject(ref _jobPkgChangeEvent);
                     ObjectExtension.DisposeObject(ref _stopEvent);

@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using IXVEVO.Models.Cancellation;
 using IXVEVO.Models.DeliveryAndStatus;
 using IXVEVO.Models.DeliveryAndStatus.Delivery.Interfaces;
+using IXVEVO.Models.DeliveryAndStatus.Events;
 using IXVEVO.Models.DeliveryAndStatus.Interfaces;
 using IXVEVO.Models.Events.Interfaces;
 using IXVEVO.Models.Factory;
@@ -127,6 +128,16 @@ namespace IXVEVO.Tests.Engine
                 engine.WaitFor(next, ContentJobState.Completed);
                 Assert.Null(engine.Stored("Dropped"));
                 Assert.NotNull(engine.Stored("Next"));
+            }
+        }
+
+        [Fact]
+        public void DisposingTheRunningManagerShutsItsLoopDown()
+        {
+            using (var engine = new EngineHarness(_cloud))
+            {
+                engine.Manager.Dispose();
+                Assert.Contains(JobManagerState.Shutdown, engine.ManagerStates);
             }
         }
 
