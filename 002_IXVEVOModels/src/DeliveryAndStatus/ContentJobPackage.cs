@@ -221,15 +221,27 @@ namespace IXVEVO.Models.DeliveryAndStatus
                 this.NotifyOnNext(new JobStateEvent(contentJob, contentJob.State));
 
                 // We need to make sure all jobs are done to determine we are finished.
-                AddFinishedJob(contentJob);
-                // Completion compares counts, so each finished job must be counted once;
-                // AddFinishedJob guards against duplicates. If a job is added after the others
-                // have finished, the counts no longer match and completion waits for that job as
-                // well.
-                if (_finishedJobs.Count == this.ContentJobs.Count)
+                bool finished;
+                lock (_lock)
                 {
-                    this.Completed = DateTime.Now;
-                    this.State = ContentJobPackageState.Completed;
+                    AddFinishedJob(contentJob);
+                    // Completion compares counts, so each finished job must be counted once;
+                    // AddFinishedJob guards against duplicates. If a job is added after the others
+                    // have finished, the counts no longer match and completion waits for that job
+                    // as well. It is reported once, and a Canceled or Aborted package keeps its state.
+                    finished = _finishedJobs.Count == this.ContentJobs.Count && this.Completed == default(DateTime);
+                    if (finished)
+                    {
+                        this.Completed = DateTime.Now;
+                        if (this.State != ContentJobPackageState.Canceled && this.State != ContentJobPackageState.Aborted)
+                        {
+                            this.State = ContentJobPackageState.Completed;
+                        }
+                    }
+                }
+
+                if (finished)
+                {
                     this.NotifyOnComplete();
                 }
             }
@@ -317,10 +329,14 @@ namespace IXVEVO.Models.DeliveryAndStatus
             // the number of finished jobs.
             bool added = false;
 
-            if (!_finishedJobs.Contains(job))
+            // Jobs finish on their own threads, so the check and the add are one step.
+            lock (_lock)
             {
-                _finishedJobs.Add(job);
-                added = true;
+                if (!_finishedJobs.Contains(job))
+                {
+                    _finishedJobs.Add(job);
+                    added = true;
+                }
             }
 
             return added;

@@ -185,10 +185,13 @@ namespace IXVEVO.Tests.Engine
             {
                 var job = engine.Submit(engine.Package("Unstarted", CloudFixture.App, "%PDF unstarted"));
                 var holder = new HoldUntilCompleted(job);
+                var package = engine.Manager.JobQueue.GetJobPackage(job);
                 Assert.True(job.Execute(StateOperation.Cancel));
                 engine.WaitFor(job, ContentJobState.Deleted);
                 GC.KeepAlive(holder);
                 Assert.Null(engine.Stored("Unstarted"));
+                // its completion after the cancel leaves the package Canceled
+                Assert.Equal(ContentJobPackageState.Canceled, package.State);
             }
         }
 
