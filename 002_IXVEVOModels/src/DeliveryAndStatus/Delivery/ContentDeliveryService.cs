@@ -208,8 +208,9 @@ namespace IXVEVO.Models.DeliveryAndStatus.Delivery
             try
             {
                 // Cancellation throws here and leaves the background task running. That task sees
-                // the token on its next check and stops the monitor itself.
-                Task.WaitAny(new[] { task }, cancelToken.Token);
+                // the token on its next check and stops the monitor itself. A failure inside the
+                // task is thrown to the caller.
+                task.Wait(cancelToken.Token);
             }
             catch (OperationCanceledException)
             {
@@ -251,41 +252,53 @@ namespace IXVEVO.Models.DeliveryAndStatus.Delivery
             Validator.ThrowIfNull(cancelToken, "cancelToken");
 
             bool result = false;
+            bool claimed;
 
-            // The capacity and address checks and the Add below take the lock separately. Two
-            // concurrent callers can both pass the checks and push the count past the maximum.
-            if (this.ReachedMaxActiveEndPoints() == false
-                && this.AddressAlreadyActive(endPoint.Address) == false)
+            // The capacity and address checks and the Add below take the lock as one step, so two
+            // concurrent callers cannot both take the last slot or the same address.
+            lock (this._activeEndPointLock)
             {
-                lock (this._activeEndPointLock)
+                claimed = this.ReachedMaxActiveEndPoints() == false
+                    && this.AddressAlreadyActive(endPoint.Address) == false;
+                if (claimed)
                 {
                     // The slot is claimed before connecting so other callers see it as taken
                     // during the connect.
                     this._activeEndPoints.Add(endPoint);
                 }
+            }
 
+            if (claimed)
+            {
                 IEndPointMonitor<IEvent> monitor = this.GetExistingEndPointMonitor(endPoint);
-                if (monitor != null)
+                try
                 {
-                    await monitor.StartAsync(endPoint);
-                }
-                
-                result = await endPoint.ConnectAsync(cancelToken);
-                // A failed connect gives the slot back and stops the monitor, so a retry starts
-                // from a clean state.
-                if (result == false)
-                {
-                    lock (this._activeEndPointLock)
+                    if (monitor != null)
                     {
-                        this._activeEndPoints.Remove(endPoint);
+                        await monitor.StartAsync(endPoint);
+                    }
 
-                        if (monitor != null)
+                    result = await endPoint.ConnectAsync(cancelToken);
+                }
+                finally
+                {
+                    // A failed or thrown connect gives the slot back and stops the monitor, so a
+                    // retry starts from a clean state.
+                    if (result == false)
+                    {
+                        lock (this._activeEndPointLock)
                         {
-                            monitor.Stop(endPoint);
+                            this._activeEndPoints.Remove(endPoint);
+
+                            if (monitor != null)
+                            {
+                                monitor.Stop(endPoint);
+                            }
                         }
                     }
                 }
-                else if (monitor != null)
+
+                if (result && monitor != null)
                 {
                     monitor.EndPointConnected(endPoint);
                 }
@@ -301,11 +314,15 @@ namespace IXVEVO.Models.DeliveryAndStatus.Delivery
         public virtual void ReleaseEndPoint(IEndPoint<IEvent> endPoint)
         {
             // Only endpoints registered through CreateEndPointMonitor have monitor state to tear
-            // down. This list is read and changed outside any lock.
-            if (this.MonitoredEndPoints.Contains(endPoint))
+            // down. The list is read and changed under the monitor lock.
+            bool monitored;
+            lock (this._endPointMonitorLock)
             {
-                this.MonitoredEndPoints.Remove(endPoint);
+                monitored = this.MonitoredEndPoints.Remove(endPoint);
+            }
 
+            if (monitored)
+            {
                 IEndPointMonitor<IEvent> monitor = this.GetExistingEndPointMonitor(endPoint);
                 if (monitor != null)
                 {
@@ -336,9 +353,7 @@ namespace IXVEVO.Models.DeliveryAndStatus.Delivery
             bool result;
             lock (this._activeEndPointLock)
             {
-                // Uses equality, not >=. If the count ever goes past the maximum, this returns
-                // false again.
-                result = this._activeEndPoints.Count == this._maxActiveEndPoints;
+                result = this._activeEndPoints.Count >= this._maxActiveEndPoints;
             }
 
             return result;
@@ -353,13 +368,15 @@ namespace IXVEVO.Models.DeliveryAndStatus.Delivery
         {
             Validator.ThrowIfNull(endPoint, "endPoint");
 
-            IEndPointMonitor<IEvent> monitor = this.GetExistingEndPointMonitor(endPoint);
+            IEndPointMonitor<IEvent> monitor;
 
             // No monitor is created when the setting is off or when a subclass returns null from
-            // InternalCreateEndPointMonitor.
-            if ((monitor == null) && AppSettings.EnableEndPointMonitor)
+            // InternalCreateEndPointMonitor. The lookup, the creation and the registration take
+            // the lock as one step, so two waits on one address share one monitor.
+            lock (this._endPointMonitorLock)
             {
-                lock (this._endPointMonitorLock)
+                monitor = this.GetExistingEndPointMonitor(endPoint);
+                if ((monitor == null) && AppSettings.EnableEndPointMonitor)
                 {
                     monitor = this.InternalCreateEndPointMonitor(endPoint);
                     if (monitor != null)
@@ -370,11 +387,11 @@ namespace IXVEVO.Models.DeliveryAndStatus.Delivery
                         this.EndPointMonitors.Add(monitor);
                     }
                 }
-            }
 
-            if ((monitor != null) && !this.MonitoredEndPoints.Contains(endPoint))
-            {
-                this.MonitoredEndPoints.Add(endPoint);
+                if ((monitor != null) && !this.MonitoredEndPoints.Contains(endPoint))
+                {
+                    this.MonitoredEndPoints.Add(endPoint);
+                }
             }
 
             return monitor;
