@@ -186,15 +186,20 @@ namespace IXVEVO.Models.EndPoints
             // Dereference the end point for the reference count
             if (DecrementReferenceCount(endPoint))
             {
-                // If the reference count reaches zero, stop the monitor
-                if (!_keepAlive.KeepObjectAlive)
+                // The count is checked and the monitor stopped under the count's lock, so an end
+                // point starting meanwhile is either counted first or starts the monitor afresh.
+                lock (_lock)
                 {
-                    // Stop monitoring
-                    InternalStopMonitor();
+                    // If the reference count reaches zero, stop the monitor
+                    if (!_keepAlive.KeepObjectAlive)
+                    {
+                        // Stop monitoring
+                        InternalStopMonitor();
 
-                    // Clearing the last event makes the next first StartAsync seed a fresh
-                    // Interrogating event instead of replaying a stale state.
-                    LastMonitorEvent = null;
+                        // Clearing the last event makes the next first StartAsync seed a fresh
+                        // Interrogating event instead of replaying a stale state.
+                        LastMonitorEvent = null;
+                    }
                 }
             }
         }
@@ -333,7 +338,9 @@ namespace IXVEVO.Models.EndPoints
         private long IncrementReferenceCount(IEndPoint<IEvent> endPoint)
         {
             // The map and the monitor-wide count change together under one lock so concurrent
-            // Start and Stop calls keep them in step.
+            // Start and Stop calls keep them in step. Only the call that adds the end point gets
+            // the new count; an end point already counted gets 0.
+            long count = 0;
             lock (_lock)
             {
                 // Attempt to find the end point
@@ -351,12 +358,12 @@ namespace IXVEVO.Models.EndPoints
                     keepAlive.IncrementKeepAlive();
 
                     // Increment the monitor
-                    _keepAlive.IncrementKeepAlive();
+                    count = _keepAlive.IncrementKeepAlive();
                 }
             }
 
             // Return the reference count
-            return _keepAlive.ReferenceCount;
+            return count;
         }
 
         /// <summary>
