@@ -228,9 +228,9 @@ namespace IXVEVO.Models.DeliveryAndStatus
 
             if (cancelled)
             {
-                // A non-short-circuit AND, so Execute runs and the Cancel events go out even when
-                // CanCancelJob returns false; the cancel only counts as accepted if both are true.
-                cancelled = CanCancelJob() &
+                // Execute runs, and the Cancel events go out, only when CanCancelJob accepts the
+                // cancel.
+                cancelled = CanCancelJob() &&
                             Execute(StateOperation.Cancel);
             }
 
