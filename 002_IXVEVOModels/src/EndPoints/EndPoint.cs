@@ -247,7 +247,11 @@ namespace IXVEVO.Models.EndPoints
             {
                 _endPointMonitor.EndPointDisconnected(this);
             }
-            Status.State = EndPointState.Aborted;
+            // Under the state lock, so a monitor event handled meanwhile cannot overwrite Aborted.
+            lock (_stateChangeLock)
+            {
+                Status.State = EndPointState.Aborted;
+            }
             Disconnect();
         }
 
