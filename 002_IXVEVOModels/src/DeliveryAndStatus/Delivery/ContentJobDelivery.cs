@@ -368,8 +368,8 @@ namespace IXVEVO.Models.DeliveryAndStatus.Delivery
 			NotifyOnNext(new DeliveryJobEvent(this, endPoint));
 
 			// Polls the endpoint state and reports each poll. The loop ends when the endpoint is
-			// Ready, Aborted or Offline, or when the caller or Shutdown cancels.
-			while (endPoint.Status.State != EndPointState.Ready && endPoint.Status.State != EndPointState.Aborted && endPoint.Status.State != EndPointState.Offline && !cancelToken.IsCancellationRequested && !_stopToken.IsCancellationRequested)
+			// Ready, Busy, Aborted or Offline, or when the caller or Shutdown cancels.
+			while (endPoint.Status.State != EndPointState.Ready && endPoint.Status.State != EndPointState.Busy && endPoint.Status.State != EndPointState.Aborted && endPoint.Status.State != EndPointState.Offline && !cancelToken.IsCancellationRequested && !_stopToken.IsCancellationRequested)
 			{
 				_deliveryService.UpdateDeliveryEndPointStateAsync(endPoint, cancelToken, 1000).Wait();
 				NotifyOnNext(new DeliveryJobEvent(this, endPoint));
