@@ -374,46 +374,48 @@ namespace IXVEVO.DeliveryAndStatus.Desktop.ViewModels
                 return;
             }
 
-            ViewModels.Utilities.ViewJobStatus previousJobStatus = this.Status;
-
-            // InvokeViewAction may run asynchronously, so the Status read in the switch below can
-            // still be the value from before this update. This code does not guarantee the
-            // comparison with previousJobStatus sees the new status.
-            this._dispatcher.InvokeViewAction(() => this.UpdateDataContext(staticJobData, this._resources));
-
-            switch (this.Status)
+            // The status is read before and after the update, on the UI thread, so a change is
+            // seen and the error event is raised where the view handles it.
+            this._dispatcher.InvokeViewAction(() =>
             {
-                // The job has been canceled
-                case ViewModels.Utilities.ViewJobStatus.Canceled:
-                    {
-                        // Successful send state
-                        if (jobEvent.State == ContentJobState.Complete || jobEvent.State == ContentJobState.MaximumRetryDuration)
-                        {
-                            // Start the timer for a possible retention countdown
-                            this.RetainJobStopwatch.Start();
-                        }
+                ViewModels.Utilities.ViewJobStatus previousJobStatus = this.Status;
 
-                        break;
-                    }
-                // The job is in an job error status
-                case ViewModels.Utilities.ViewJobStatus.Error:
-                case ViewModels.Utilities.ViewJobStatus.NoConnection:
-                case ViewModels.Utilities.ViewJobStatus.UserInteractionRequired:
-                case ViewModels.Utilities.ViewJobStatus.FatalError:
-                    {
-                        // The error event is raised only when the status changes, so repeated
-                        // state events with the same error status produce one notification, not
-                        // one per event.
-                        if (previousJobStatus != this.Status)
-                        {
-                            this.JobStatusEvent.RaiseEvent(
-                                this,
-                                new Events.DeliveryEventArgs(staticJobData, Events.DeliveryEventKind.JobError));
-                        }
+                this.UpdateDataContext(staticJobData, this._resources);
 
-                        break;
-                    }
-            }
+                switch (this.Status)
+                {
+                    // The job has been canceled
+                    case ViewModels.Utilities.ViewJobStatus.Canceled:
+                        {
+                            // Successful send state
+                            if (jobEvent.State == ContentJobState.Complete || jobEvent.State == ContentJobState.MaximumRetryDuration)
+                            {
+                                // Start the timer for a possible retention countdown
+                                this.RetainJobStopwatch.Start();
+                            }
+
+                            break;
+                        }
+                    // The job is in an job error status
+                    case ViewModels.Utilities.ViewJobStatus.Error:
+                    case ViewModels.Utilities.ViewJobStatus.NoConnection:
+                    case ViewModels.Utilities.ViewJobStatus.UserInteractionRequired:
+                    case ViewModels.Utilities.ViewJobStatus.FatalError:
+                        {
+                            // The error event is raised only when the status changes, so repeated
+                            // state events with the same error status produce one notification, not
+                            // one per event.
+                            if (previousJobStatus != this.Status)
+                            {
+                                this.JobStatusEvent.RaiseEvent(
+                                    this,
+                                    new Events.DeliveryEventArgs(staticJobData, Events.DeliveryEventKind.JobError));
+                            }
+
+                            break;
+                        }
+                }
+            });
         }
 
         #region Management of ICommand interface based methods
