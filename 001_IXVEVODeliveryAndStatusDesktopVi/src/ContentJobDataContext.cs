@@ -102,7 +102,7 @@ namespace IXVEVO.DeliveryAndStatus.Desktop.ViewModels
                             // If this isn't the start of a delivery, but the job has been 
                             // paused, cancelled, or we're already in the process of 
                             // cancelling, then ignore the status update. 
-                            if (_startedDelivery || _isCancelling || !IsJobPaused)
+                            if (!_startedDelivery || _isCancelling || IsJobPaused)
                             {
                                 newStatus = Status;
                             }
