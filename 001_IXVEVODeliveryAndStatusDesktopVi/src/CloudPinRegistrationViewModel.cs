@@ -71,10 +71,11 @@ namespace IXVEVO.DeliveryAndStatus.Desktop.ViewModels
             Validator.ThrowIfNull(jobViewModel.JobModel.JobDelivery.EndPoint, "jobViewModel.JobModel.JobDelivery.EndPoint");
 
             // The mode passed by the caller replaces the UserEmail default set by the chained
-            // constructor.
+            // constructor, and the enterprise pin mode takes its 8-character length at once.
             var  viewModel = new CloudPinRegistrationViewModel(jobViewModel.JobModel.JobDelivery.EndPoint)
                                        {
-                                           InputMode = inputMode
+                                           InputMode = inputMode,
+                                           MaxPinLength = inputMode == RegistrationInputMode.EpeUserPin ? EPRINT_ENTERPRISE_CLOUD_PIN_LENGTH : EPRINT_CLOUD_PIN_LENGTH
                                        };
             
             // Saved values are loaded after construction so the property setters raise change
