@@ -129,6 +129,10 @@ namespace IXVEVO.DeliveryAndStatus.Desktop.ViewModels {
 					_notificationQueueEventTimer.Stop();
 					_notificationQueueEventTimer.Tick -= OnHandleNotificationEvents;
 					_deliveryQueueViewModel.JobCollectionChangedEvent.RemoveHandler(_jobCollectionEventHandler);
+					_deliveryQueueViewModel.DeliveriesStatusChangedEvent.RemoveHandler(_jobStatusEventHandler);
+					foreach (var ji in _deliveryQueueViewModel.JobQueue.OfType<ContentJobViewModel>()) {
+						ji.JobStatusEvent.RemoveHandler(_jobStatusEventHandler);
+					}
 				}
 				Disposed = true;
 			}
