@@ -36,6 +36,11 @@ namespace IXVEVO.DeliveryAndStatus.Desktop.ViewModels
         private string _deviceModel;
 
         /// <summary>
+        /// Device URI field.
+        /// </summary>
+        private Uri _deviceEwsUri;
+
+        /// <summary>
         /// Endpoint backing field.
         /// </summary>
         private IEndPoint<IEvent> _endPoint;
@@ -105,7 +110,11 @@ namespace IXVEVO.DeliveryAndStatus.Desktop.ViewModels
         }
 
         /// <summary>Gets the device URI.</summary>
-        public Uri DeviceEwsUri { get; protected set; }
+        public Uri DeviceEwsUri
+        {
+            get { return _deviceEwsUri; }
+            protected set { SetProperty(ref _deviceEwsUri, value); }
+        }
 
         /// <summary>Gets the close command delegate.</summary>
         public DelegateCommand<object> CloseCommand { get; protected set; }
