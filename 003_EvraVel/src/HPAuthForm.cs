@@ -100,9 +100,9 @@ namespace EvraVel
 
             StartPosition = FormStartPosition.Manual;
             // Width and Height are valid here because InitializeComponent has already run. E.g. a
-            // 1920x1040 working area and a 400x300 form give (1520, 740).
-            this.Location = new Point(Screen.PrimaryScreen.WorkingArea.Width - this.Width,
-                                    Screen.PrimaryScreen.WorkingArea.Height - this.Height);
+            // 1920x1040 working area at (0, 0) and a 400x300 form give (1520, 740).
+            this.Location = new Point(screen.Right - this.Width,
+                                    screen.Bottom - this.Height);
 
             // The gray labels sit over the empty text boxes as placeholders; clicking one must
             // hand the click to the box beneath.
@@ -184,8 +184,15 @@ namespace EvraVel
             {
                 bool authenticated = authForm.ValidateCredentials();
                 // This runs on the worker thread; BeginInvoke moves the result back to the UI
-                // thread, where the controls and Close may be used.
-                authForm.BeginInvoke((MethodInvoker)(() => authForm.CompleteCredentialsCheck(authenticated)));
+                // thread, where the controls and Close may be used. A form closed meanwhile by
+                // Cancel or Escape takes no result.
+                try
+                {
+                    authForm.BeginInvoke((MethodInvoker)(() => authForm.CompleteCredentialsCheck(authenticated)));
+                }
+                catch (InvalidOperationException)
+                {
+                }
             }
         }
 
@@ -352,9 +359,9 @@ namespace EvraVel
 
         private void EnableLoginButton()
         {
-            // Sign In is allowed only when both fields hold text; this runs on every edit of
-            // either box.
-            SignInButton.Enabled = !String.IsNullOrEmpty(Password.Text) && !String.IsNullOrEmpty(Username.Text);
+            // Sign In is allowed only when both fields hold text and no check is running; this
+            // runs on every edit of either box.
+            SignInButton.Enabled = !String.IsNullOrEmpty(Password.Text) && !String.IsNullOrEmpty(Username.Text) && !SignInProgressBar.Visible;
         }
 
         private void CreateAccountLink_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
