@@ -30,24 +30,27 @@ namespace EvraVel
         public static Image LoadImageFromDllResource(string dll, int resId)
         {
             IntPtr module = LoadLibraryEx(dll, IntPtr.Zero, 0x00000002);
-            // Type 10 is RT_RCDATA, a raw binary resource holding the encoded image bytes.
-            IntPtr hResInfo = FindResource(module, resId, 10);
-            uint resSize = SizeofResource(module, hResInfo);
-            IntPtr hResData = LoadResource(module, hResInfo);
-
-            byte[] resData = new byte[resSize];
-            // Copies the resource out before FreeLibrary unmaps the module, after which hResData
-            // is no longer readable.
-            Marshal.Copy(hResData, resData, 0, (int)resSize);
-
             Image resImage = null;
 
-            using (MemoryStream resStream = new MemoryStream(resData))
+            try
             {
-                resImage = Image.FromStream(resStream);
-            }
+                // Type 10 is RT_RCDATA, a raw binary resource holding the encoded image bytes.
+                IntPtr hResInfo = FindResource(module, resId, 10);
+                uint resSize = SizeofResource(module, hResInfo);
+                IntPtr hResData = LoadResource(module, hResInfo);
 
-            FreeLibrary(module);
+                byte[] resData = new byte[resSize];
+                // Copies the resource out before FreeLibrary unmaps the module, after which hResData
+                // is no longer readable.
+                Marshal.Copy(hResData, resData, 0, (int)resSize);
+
+                // The image reads its stream for as long as it lives, so the stream is left open.
+                resImage = Image.FromStream(new MemoryStream(resData));
+            }
+            finally
+            {
+                FreeLibrary(module);
+            }
 
             return resImage;
         }
