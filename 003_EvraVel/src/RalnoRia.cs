@@ -66,12 +66,14 @@ namespace EvraVel
         {
             string stringFromResponse = null;
 
-            // ContentLength is -1 when the length is unknown, for example on a chunked reply. In
-            // that case, and for an empty body, the body is not read and null is returned.
-            if (response.ContentLength > 0)
+            // ContentLength is -1 when the length is unknown, for example on a chunked reply, and
+            // the body is then read to its end. For an empty body null is returned.
+            if (response.ContentLength != 0)
             {
                 StringBuilder responseString = new StringBuilder();
                 Byte[] rBuff = new Byte[8192];
+                // The body is UTF-8; the decoder keeps a character split across two reads whole.
+                Decoder decoder = Encoding.UTF8.GetDecoder();
                 Stream responseStream = response.GetResponseStream();
                 int count = 0;
                 do
@@ -79,9 +81,9 @@ namespace EvraVel
                     count = responseStream.Read(rBuff, 0, rBuff.Length);
                     if (count > 0)
                     {
-                        // ASCII decoding turns any byte above 127 into '?', so non-ASCII text is
-                        // not kept.
-                        responseString.Append(Encoding.ASCII.GetString(rBuff, 0, count));
+                        char[] chars = new char[decoder.GetCharCount(rBuff, 0, count)];
+                        decoder.GetChars(rBuff, 0, count, chars, 0);
+                        responseString.Append(chars);
                     }
                 } while (count > 0);
 
@@ -147,14 +149,15 @@ namespace EvraVel
             {
                 try
                 {
-                    RegistryKey regKey = Registry.CurrentUser.OpenSubKey(key);
-
-                    if (regKey != null)
+                    using (RegistryKey regKey = Registry.CurrentUser.OpenSubKey(key))
                     {
-                        // A missing value gives null, not an empty string. A non-string value,
-                        // such as a DWORD, makes this cast throw, and the method then returns an
-                        // empty string.
-                        regValue = (string)regKey.GetValue(valueName);
+                        if (regKey != null)
+                        {
+                            // A missing value gives null, not an empty string. A non-string value,
+                            // such as a DWORD, makes this cast throw, and the method then returns
+                            // an empty string.
+                            regValue = (string)regKey.GetValue(valueName);
+                        }
                     }
                 }
                 catch (Exception ex)

@@ -201,7 +201,32 @@ namespace IXVEVO.Tests.Cloud
 
                 Assert.True(await connect);
                 Assert.False(string.IsNullOrEmpty(HPCredential.Create().Token));
+
             }
+        }
+
+        [Fact]
+        public void ResponseWithoutALengthIsReadWholeAsUtf8()
+        {
+            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            probe.Start();
+            string url = "http://127.0.0.1:" + ((System.Net.IPEndPoint)probe.LocalEndpoint).Port + "/";
+            probe.Stop();
+            var listener = new System.Net.HttpListener();
+            listener.Prefixes.Add(url);
+            listener.Start();
+            var reply = Task.Run(() =>
+            {
+                var context = listener.GetContext();
+                context.Response.SendChunked = true;
+                var body = Encoding.UTF8.GetBytes("{\"title\": \"B\u00fcrodrucker\"}");
+                context.Response.OutputStream.Write(body, 0, body.Length);
+                context.Response.Close();
+            });
+            var response = (System.Net.HttpWebResponse)System.Net.WebRequest.Create(url).GetResponse();
+            Assert.Equal("{\"title\": \"B\u00fcrodrucker\"}", RalnoRia.BuildStringFromResponse(response));
+            reply.Wait();
+            listener.Stop();
         }
 
         [Fact]
