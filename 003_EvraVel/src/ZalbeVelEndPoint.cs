@@ -395,8 +395,10 @@ namespace EvraVel
         protected virtual bool PromptAndValidateCredentials(ICancelToken cancelToken)
         {
             // Returns only after the user responds, credentials are validated elsewhere, or the
-            // token is cancelled. A validation signalled before this prompt is spent.
+            // token is cancelled. A validation signalled before this prompt is spent, and so is
+            // the result of an earlier prompt.
             _globalHPJACheckCredentialEvent.Reset();
+            _canConnect = false;
             NotifyEndPointStatus(EndPointState.AuthenticationRequired);
 
             //wait for connect event or cancel event

@@ -202,6 +202,19 @@ namespace IXVEVO.Tests.Cloud
                 Assert.True(await connect);
                 Assert.False(string.IsNullOrEmpty(HPCredential.Create().Token));
 
+                // Reconnected without stored credentials, a sign-in signalled elsewhere does not
+                // pass the new prompt on the earlier prompt's result.
+                endPoint.Disconnect();
+                _cloud.Reset();
+                var again = endPoint.ConnectAsync(cancel.Token);
+                CloudFixture.WaitUntil(() => recorder.States.Count(s => s == EndPointState.NeedsCredentials) == 2);
+                using (var recheck = new EventWaitHandle(false, EventResetMode.ManualReset, @"Global\++HPJAOnDemandRecheckEventName"))
+                {
+                    recheck.Set();
+                }
+                Assert.False(again.Wait(1500));
+                cancel.Cancel();
+                Assert.False(await again);
             }
         }
 
