@@ -100,19 +100,20 @@ namespace EvraVel
 
             try
             {
-                var regKey = GetRegKey(true);
-
-                if (regKey != null)
+                using (var regKey = GetRegKey(true))
                 {
-                    // The empty name is the key's default value, which holds the XML.
-                    regKey.SetValue(string.Empty, XML);
-
-                    foreach (var kvp in fAttributes)
+                    if (regKey != null)
                     {
-                        regKey.SetValue(kvp.Key, kvp.Value);
-                    }
+                        // The empty name is the key's default value, which holds the XML.
+                        regKey.SetValue(string.Empty, XML);
 
-                    saved = true;
+                        foreach (var kvp in fAttributes)
+                        {
+                            regKey.SetValue(kvp.Key, kvp.Value);
+                        }
+
+                        saved = true;
+                    }
                 }
             }
             catch (Exception ex)
@@ -129,24 +130,25 @@ namespace EvraVel
 
             try
             {
-                var regKey = GetRegKey(false);
-
-                if (regKey != null)
+                using (var regKey = GetRegKey(false))
                 {
-                    XML = (string)regKey.GetValue(string.Empty, XML);
-
-                    // The names include the default value's empty name, so the XML also lands in
-                    // the dictionary under an empty key. A non-string value makes the cast throw,
-                    // and the load reports failure.
-                    var attributes = regKey.GetValueNames();
-
-                    foreach (var attr in attributes)
+                    if (regKey != null)
                     {
-                        var value = (string)regKey.GetValue(attr);
+                        XML = (string)regKey.GetValue(string.Empty, XML);
 
-                        fAttributes[attr] = value;
+                        // The names include the default value's empty name, so the XML also lands in
+                        // the dictionary under an empty key. A non-string value makes the cast throw,
+                        // and the load reports failure.
+                        var attributes = regKey.GetValueNames();
+
+                        foreach (var attr in attributes)
+                        {
+                            var value = (string)regKey.GetValue(attr);
+
+                            fAttributes[attr] = value;
+                        }
+                        loaded = true;
                     }
-                    loaded = true;
                 }
             }
             catch (Exception ex)
