@@ -230,8 +230,8 @@ namespace EvraVel
                docName2 = docName2.Substring(0, (docName2.Length - DEFAULT_EXTENSION.Length));
             }
 
-            //  find extension
-            int dotIndex = docName2.LastIndexOf('.');
+            //  find the first extension, so all of them are removed
+            int dotIndex = docName2.IndexOf('.');
 
             if (dotIndex == -1)
             {
