@@ -124,7 +124,7 @@ namespace EvraVel
                             jsonReader.GetDynamicSplashFiles(CultureInfo.CurrentUICulture.ToString(), out files) == true)
                         {
                             // We have a destination directory, lets just try and download them - its ok if they fail.
-                            RalnoRia.CreateDirectory(_splashDestDirRoot);
+                            HPOnDemandUtility.CreateDirectory(_splashDestDirRoot);
 
                             // Individual download failures are left to the retriever; the result
                             // list it returns becomes the caller's list of local splash files.
@@ -152,7 +152,7 @@ namespace EvraVel
         {
             // Removes the per-instance GUID folder; the same folder is used by every download made
             // through this instance.
-            RalnoRia.CleanupDirectory(_splashDestDirRoot);
+            HPOnDemandUtility.CleanupDirectory(_splashDestDirRoot);
         }
 
         /// <summary>
@@ -195,7 +195,7 @@ namespace EvraVel
         public virtual bool GetInitialServerName(out string serverName)
         {
             // Try to acquire it from Windows Registry, if it doesn't exist, use the hard coded server for now.
-            string initialServer = RalnoRia.GetRegistryStringValue(@"Software\HP\HP Print Settings\HP JetAdvantage On Demand", kDynamicSplashServerRegistryOverride);
+            string initialServer = HPOnDemandUtility.GetRegistryStringValue(@"Software\HP\HP Print Settings\HP JetAdvantage On Demand", kDynamicSplashServerRegistryOverride);
             serverName = (string.IsNullOrWhiteSpace(initialServer) == false) && ((initialServer.StartsWith(kHttpPrefix) == true) || (initialServer.StartsWith(kHttpsPrefix) == true)) ? initialServer : kDynamicSplashServerName;
             // Always true in practice, because the fallback constant is never blank.
             return (string.IsNullOrWhiteSpace(serverName) == false);

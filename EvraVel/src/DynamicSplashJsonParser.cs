@@ -43,7 +43,7 @@ namespace EvraVel
                 // "en-us": {"dynamicsplashimages": ["image1.jpg", "image2.jpg", "image3.jpg"], "localizedsplashtext": "...",},
 
                 // Try to parse all of the JSON from the full string, starting with the "language" tag
-                Dictionary<string, object> dict = RalnoRia.ParseJSONPayload(_json, "language");
+                Dictionary<string, object> dict = HPOnDemandUtility.ParseJSONPayload(_json, "language");
                 object obj = null;
                 // Matches the lower-cased payload; for example the display culture "en-US" becomes
                 // the key "en-us".

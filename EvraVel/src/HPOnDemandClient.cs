@@ -70,7 +70,7 @@ namespace EvraVel
 
         public string GetServerUrl()
         {
-            string server = RalnoRia.GetRegistryStringValue(kServerRegistryKey, kServerRegistryOverride);
+            string server = HPOnDemandUtility.GetRegistryStringValue(kServerRegistryKey, kServerRegistryOverride);
             return string.IsNullOrWhiteSpace(server) ? kDefaultServerUrl : server.TrimEnd('/');
         }
 
@@ -115,7 +115,7 @@ namespace EvraVel
                 }
                 var response = (HttpWebResponse)request.GetResponse();
                 _statusCode = response.StatusCode;
-                result = RalnoRia.BuildStringFromResponse(response);
+                result = HPOnDemandUtility.BuildStringFromResponse(response);
             }
             catch (WebException wex)
             {

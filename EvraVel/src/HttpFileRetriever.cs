@@ -131,7 +131,7 @@ namespace EvraVel
                             // "a/b.txt" need a subdirectory.
                             if (dirName != null && !dirName.Equals(destDirRoot))
                             {
-                                RalnoRia.CreateDirectory(dirName); // need subdirectory, create it
+                                HPOnDemandUtility.CreateDirectory(dirName); // need subdirectory, create it
                             }
 
                             // An old copy is removed first, so a leftover file cannot be reported

@@ -300,7 +300,7 @@ namespace EvraVel
 
             if (!String.IsNullOrEmpty(result))
             {
-               ArrayList payLoad = RalnoRia.ParseJSONPayloadAsArrayList(result, "data");
+               ArrayList payLoad = HPOnDemandUtility.ParseJSONPayloadAsArrayList(result, "data");
                // Stops at the first entry that produces the matching destination.
                foreach (Dictionary<string, object> dict in payLoad)
                {

@@ -237,7 +237,7 @@ namespace IXVEVO.Tests.Cloud
                 context.Response.Close();
             });
             var response = (System.Net.HttpWebResponse)System.Net.WebRequest.Create(url).GetResponse();
-            Assert.Equal("{\"title\": \"B\u00fcrodrucker\"}", RalnoRia.BuildStringFromResponse(response));
+            Assert.Equal("{\"title\": \"B\u00fcrodrucker\"}", HPOnDemandUtility.BuildStringFromResponse(response));
             reply.Wait();
             listener.Stop();
         }

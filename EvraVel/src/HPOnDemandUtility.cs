@@ -10,7 +10,7 @@ using System.Web.Script.Serialization;
 
 namespace EvraVel
 {
-    public class RalnoRia
+    public class HPOnDemandUtility
     {
         // Parse JSON payload data and return as a Dictionary object. 
         public static Dictionary<string, object> ParseJSONPayload(string jsonString, string jsonElementName)
@@ -107,7 +107,7 @@ namespace EvraVel
             }
             catch (Exception ex) 
             {
-                HPProgram.OnDemandLog(HPProgram.LogType.LOG_ERROR, "RalnoRia::CreateDirectory()", ex.Message);
+                HPProgram.OnDemandLog(HPProgram.LogType.LOG_ERROR, "HPOnDemandUtility::CreateDirectory()", ex.Message);
             }
 
             // The result reflects whether the folder exists now. It is true if the folder already
@@ -136,7 +136,7 @@ namespace EvraVel
             }
             catch (Exception ex)
             {
-                HPProgram.OnDemandLog(HPProgram.LogType.LOG_ERROR, "RalnoRia::CleanupDirectory()", ex.Message);
+                HPProgram.OnDemandLog(HPProgram.LogType.LOG_ERROR, "HPOnDemandUtility::CleanupDirectory()", ex.Message);
             }
         }
 
@@ -162,7 +162,7 @@ namespace EvraVel
                 }
                 catch (Exception ex)
                 {
-                    HPProgram.OnDemandLog(HPProgram.LogType.LOG_ERROR, "RalnoRia::GetRegistryStringValue()", ex.Message);
+                    HPProgram.OnDemandLog(HPProgram.LogType.LOG_ERROR, "HPOnDemandUtility::GetRegistryStringValue()", ex.Message);
                 }
             }
             return regValue;
