@@ -417,19 +417,19 @@ namespace EvraVel
                 Point mouseModeScreenPoint = clickedControl.PointToScreen(e.Location);
 
                 // The replayed click uses the same button the user pressed.
-                UInt32 nobtn;
+                UInt32 buttonFlags;
                 if (e.Button == System.Windows.Forms.MouseButtons.Right)
                 {
-                    nobtn = MOUSEEVENTF_RIGHTDOWN | MOUSEEVENTF_RIGHTUP;
+                    buttonFlags = MOUSEEVENTF_RIGHTDOWN | MOUSEEVENTF_RIGHTUP;
                 }
                 else
                 {
-                    nobtn = MOUSEEVENTF_LEFTDOWN | MOUSEEVENTF_LEFTUP;
+                    buttonFlags = MOUSEEVENTF_LEFTDOWN | MOUSEEVENTF_LEFTUP;
                 }
 
                 // Replays a press and release so the click reaches the text box the now hidden
                 // label was covering.
-                mouse_event(nobtn, (UInt32)mouseModeScreenPoint.X, (UInt32)mouseModeScreenPoint.Y, 0, UIntPtr.Zero);
+                mouse_event(buttonFlags, (UInt32)mouseModeScreenPoint.X, (UInt32)mouseModeScreenPoint.Y, 0, UIntPtr.Zero);
             }
             catch (Exception e1)
             {

@@ -69,7 +69,7 @@ namespace EvraVel
         /// <summary>
         /// handle that indicates HPJA credentials have been validation
         /// </summary>
-        private EventWaitHandle _globalHPJACheckCredentialEvent = new EventWaitHandle(false, EventResetMode.ManualReset, String.Format(@"Global\++HPJAOnDemandRecheckEventName"));
+        private EventWaitHandle _globalHPJACheckCredentialEvent = new EventWaitHandle(false, EventResetMode.ManualReset, @"Global\++HPJAOnDemandRecheckEventName");
         /// <summary>
         /// Constructs the end point and configures framework settings with required values.
         /// </summary>
@@ -79,7 +79,7 @@ namespace EvraVel
             // The name must be non-empty because WriteAsync passes it to CreateUploadClient.
             Validator.ThrowIfNullOrEmpty(appName, "appName");
             _appEndPointName = appName;
-            SendBufferSize = (uint)JETADVANTAGE_SEND_BUFFER_SIZE;
+            SendBufferSize = JETADVANTAGE_SEND_BUFFER_SIZE;
         }
 
         /// <summary>
