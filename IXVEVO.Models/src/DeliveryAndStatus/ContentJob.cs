@@ -279,7 +279,7 @@ namespace IXVEVO.Models.DeliveryAndStatus
                         // the first filter gets index 0, the second 1, and so on.
                         var interFilterStream = CreateInterFilterStream(filterIndex++, mimeType);
                         var syncStream = streamFactory.CreateDataStreamFromSource(mimeType, interFilterStream, false);
-                        _disposeStreamList.Add((IDisposable)syncStream);
+                        _disposeStreamList.Add(syncStream);
 
                         // filterIndex was already incremented, so 1 here means the first filter,
                         // which is the only one that reads the raw source; its length is taken
@@ -937,7 +937,7 @@ namespace IXVEVO.Models.DeliveryAndStatus
                 var delivery = _jobDelivery as ContentJobDelivery;
                 // Bytes sent count only when the delivery is a ContentJobDelivery; otherwise 0 is
                 // reported and the job never moves into Sending from here.
-                uint bytesSentOut = (uint)(delivery != null ? delivery.TotalBytesSent : 0);
+                uint bytesSentOut = delivery != null ? delivery.TotalBytesSent : 0;
 
                 // check to see if we're actually delivering this job, set state of job
                 if(bytesSentOut > 0 && State != ContentJobState.Sending)
