@@ -245,7 +245,7 @@ namespace IXVEVO.DeliveryAndStatus.Desktop.ViewModels
 
             this.JobModel.Unsubscribe(this);
             this.JobModel.DecrementKeepAlive();
-            ((IStateOperation)this.JobModel).Execute(StateOperation.Release);
+            this.JobModel.Execute(StateOperation.Release);
         }
         #region IStateOperation
 
@@ -265,7 +265,7 @@ namespace IXVEVO.DeliveryAndStatus.Desktop.ViewModels
                     {
                         if (this.CanExecuteCancelJob())
                         {
-                            result = ((IStateOperation)JobModel).Execute(operation);
+                            result = JobModel.Execute(operation);
                         }
                         break;
                     }
@@ -277,7 +277,7 @@ namespace IXVEVO.DeliveryAndStatus.Desktop.ViewModels
                             // request even if the model rejects it. The model's reply comes back
                             // only through the result.
                             this.IsJobPaused = true;
-                            result = ((IStateOperation)JobModel).Execute(operation);
+                            result = JobModel.Execute(operation);
                         }
                         break;
                     }
@@ -286,7 +286,7 @@ namespace IXVEVO.DeliveryAndStatus.Desktop.ViewModels
                         if (this.CanExecuteResumeJob())
                         {
                             this.IsJobPaused = false;
-                            result = ((IStateOperation)JobModel).Execute(operation);
+                            result = JobModel.Execute(operation);
                         }
                         break;
                     }
@@ -294,7 +294,7 @@ namespace IXVEVO.DeliveryAndStatus.Desktop.ViewModels
                     {
                         // Release skips the status checks so that ReleaseJob can always pass it
                         // through, whatever state the job is in.
-                        result = ((IStateOperation)JobModel).Execute(operation);
+                        result = JobModel.Execute(operation);
                         break;
                     }
                     default:
